@@ -86,7 +86,7 @@ public class PieceCooker : MonoBehaviour {
 		return sizeIdx;
 	}
 
-	public Texture2D CreateGridTexture ( int pathIdx, int size , float renderSize, float pxScale , bool cache ) {
+	public Texture2D CreateGridTexture ( int pathIdx, int size , float renderSize, float pxScale , bool cache = true ) {
 		int sizeIdx = boardSizeToIndex (size);
 	
 		//check edgeTex is available
@@ -95,9 +95,9 @@ public class PieceCooker : MonoBehaviour {
 			// the old path.
 			if ( cookedGridTexPathIndex != pathIdx ) {
 				if ( edgeTexes != null ) {
-					foreach ( Texture2D tex in edgeTexes) {
-						if ( tex != null)
-							Object.Destroy ( tex );
+					foreach ( Texture2D cachedTex in edgeTexes) {
+						if ( cachedTex != null)
+							Object.Destroy ( cachedTex );
 					}
 				}
 				edgeTexes = null;

@@ -1,0 +1,272 @@
+// Stands in for the Unity engine's scene and prefab loading: Application.LoadLevelAdditive(name) builds a root object
+// named name holding <name>Handler; Resources.Load("Prefabs/<Type>") builds one holding <Type>. Inspector fields are
+// filled as a saved scene would fill them, plus the short table below for what a scene holds beyond that.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	internal static class Loader
+	{
+		// Key "Type.field" (or "Type" for the root object that holds Type). Value: specs separated by spaces:
+		//   #N          a component/asset array of N elements
+		//   +Comp       the field's object also holds Comp (type name; skipped if no such type is loaded)
+		//   own         the field is the holder's own component (added if missing)
+		//   @other      the component sits on the object of the holder's field `other`
+		//   /Name+A+B   the field's object has a child Name holding A and B
+		static readonly Dictionary<string, string> Table = new Dictionary<string, string>
+		{
+			// Scroll areas whose BoxCollider the lists resize.
+			{ "BuyPackageSceneHandler.scrollableArea", "+BoxCollider" },
+			{ "InProgressSceneHandler.scrollableArea", "+BoxCollider" },
+			{ "LevelSceneHandler.scrollableArea", "+BoxCollider" },
+			{ "PackageSceneHandler.scrollableArea", "+BoxCollider" },
+			{ "StoreSceneHandler.scrollableArea", "+BoxCollider" },
+			// The store's pager: a press on "Recommend" lets the finger page sideways.
+			{ "StoreSceneHandler.pager", "/Recommend+BoxCollider" },
+			// Ten piece-count frames (read backwards), drawn by the frame's renderer.
+			{ "ChoosePlaySceneHandler.pieceFrames", "#10" },
+			{ "ChoosePlaySceneHandler.pieceFrame", "+MeshRenderer" },
+			// Result stars, the loading block, and the side panels' "SideBG" measured for the slides.
+			{ "PlaySceneHandler.star", "#3" },
+			{ "PlaySceneHandler.messageBlock", "+Loading" },
+			{ "PlaySceneHandler.resultContainer", "/SideBG+BoxCollider+MeshRenderer" },
+			{ "PlaySceneHandler.leftSideMenuContainer", "/SideBG+BoxCollider+MeshRenderer" },
+			{ "PlaySceneHandler.rightSideMenuContainer", "/SideBG+BoxCollider+MeshRenderer" },
+			{ "PuzzleCtrl.shadowGroup", "+MeshFilter +MeshRenderer" },
+			{ "Loading.message", "+TextMesh" },
+			// A piece: its own collider (the ray finds the PieceHandler on the hit object), mesh and renderer;
+			// shadow, edge and cache quads.
+			{ "PieceHandler", "+MeshRenderer" },
+			{ "PieceHandler.pieceCollider", "own" },
+			{ "PieceHandler.filter", "own" },
+			{ "PieceHandler.shadow", "+MeshFilter +MeshRenderer" },
+			{ "PieceHandler.edge", "+MeshFilter +MeshRenderer" },
+			{ "PieceHandler.cache", "+MeshFilter +MeshRenderer" },
+			// Option scene's four piece-shape previews.
+			{ "OptionSceneHandler.pieceShape1", "+MeshRenderer" }, { "OptionSceneHandler.filter1", "@pieceShape1" }, { "OptionSceneHandler.edge1", "+MeshFilter +MeshRenderer" },
+			{ "OptionSceneHandler.pieceShape2", "+MeshRenderer" }, { "OptionSceneHandler.filter2", "@pieceShape2" }, { "OptionSceneHandler.edge2", "+MeshFilter +MeshRenderer" },
+			{ "OptionSceneHandler.pieceShape3", "+MeshRenderer" }, { "OptionSceneHandler.filter3", "@pieceShape3" }, { "OptionSceneHandler.edge3", "+MeshFilter +MeshRenderer" },
+			{ "OptionSceneHandler.pieceShape4", "+MeshRenderer" }, { "OptionSceneHandler.filter4", "@pieceShape4" }, { "OptionSceneHandler.edge4", "+MeshFilter +MeshRenderer" },
+			// List tiles are buttons: OnClickSelf gets the tile's own tk2dUIItem.
+			{ "LevelWidgetHandler", "+BoxCollider +tk2dUIItem" },
+			{ "LevelWidgetHandler.boxCollider", "own" },
+			{ "PackageHandler", "+BoxCollider +tk2dUIItem" },
+			{ "PackageHandler.newGO", "+tk2dSprite" },
+			{ "MorePackagePreviewHandler", "+BoxCollider +tk2dUIItem" },
+			{ "MorePackageWidgetHandler", "+BoxCollider +tk2dUIItem" },
+		};
+
+		const int MaxDepth = 3;
+		static readonly Dictionary<Type, GameObject> prefabs = new Dictionary<Type, GameObject>();
+
+		internal static void Reset() { prefabs.Clear(); }
+
+		// The prefab kept for Resources.Load: outside the world, inactive.
+		internal static GameObject Prefab(Type t)
+		{
+			GameObject p;
+			if (!prefabs.TryGetValue(t, out p) || p.destroyed) prefabs[t] = p = BuildPrefab(t, false);
+			return p;
+		}
+
+		internal static GameObject BuildPrefab(Type t, bool active)
+		{
+			var go = Build(t.Name, t, active);
+			go.prefabType = t;
+			if (!active)
+			{
+				var stack = new Stack<GameObject>();
+				stack.Push(go);
+				while (stack.Count > 0)
+				{
+					var g = stack.Pop();
+					g.isPrefab = true;
+					Runtime.Objects.Remove(g);
+					foreach (var c in g.transform.children) stack.Push(c.gameObject);
+				}
+			}
+			return go;
+		}
+
+		internal static void LoadScene(string name)
+		{
+			var t = Runtime.FindType(name + "Handler");
+			if (t == null || !typeof(Component).IsAssignableFrom(t))
+				Debug.LogError("LoadLevelAdditive: no component " + name + "Handler");
+			Build(name, t != null && typeof(Component).IsAssignableFrom(t) ? t : null, true);
+		}
+
+		// Built inactive, so Awake/OnEnable run once everything is in place.
+		static GameObject Build(string rootName, Type compType, bool active)
+		{
+			var root = new GameObject(rootName);
+			root.SetActive(false);
+			if (compType != null)
+			{
+				var filled = new HashSet<Component>();
+				root.AddComponent(compType);
+				ApplySpec(root, Spec(compType.Name), 0, filled);
+				FillAll(root, 0, filled);
+			}
+			if (active) root.SetActive(true);
+			return root;
+		}
+
+		static string Spec(string key) { string s; return Table.TryGetValue(key, out s) ? s : ""; }
+		static bool Has(string spec, string token) { return Array.IndexOf(spec.Split(' '), token) >= 0; }
+
+		static void FillAll(GameObject go, int depth, HashSet<Component> filled)
+		{
+			foreach (var c in go.components.ToArray())
+				if (c is MonoBehaviour && filled.Add(c)) Fill((MonoBehaviour)c, depth, filled);
+		}
+
+		static IEnumerable<FieldInfo> InspectorFields(Type type)
+		{
+			var chain = new List<Type>();
+			for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) chain.Insert(0, t);
+			foreach (var t in chain)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsLiteral) continue;
+					if (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField)) == null) continue;
+					if (f.GetCustomAttribute(typeof(HideInInspector)) != null || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					yield return f;
+				}
+		}
+
+		static void Fill(MonoBehaviour owner, int depth, HashSet<Component> filled)
+		{
+			if (depth > MaxDepth) return;
+			var later = new List<KeyValuePair<FieldInfo, string>>();
+			foreach (var f in InspectorFields(owner.GetType()))
+			{
+				string spec = Spec(owner.GetType().Name + "." + f.Name);
+				if (Has(spec, "own") || spec.StartsWith("@")) { later.Add(new KeyValuePair<FieldInfo, string>(f, spec)); continue; }
+				if (f.GetValue(owner) != null) continue;
+				var v = MakeValue(owner, f, spec, depth, filled);
+				if (v != null) f.SetValue(owner, v);
+			}
+			foreach (var kv in later)
+			{
+				var f = kv.Key;
+				GameObject holder = owner.gameObject;
+				if (kv.Value.StartsWith("@"))
+				{
+					var other = owner.GetType().GetField(kv.Value.Substring(1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					var o = other == null ? null : other.GetValue(owner);
+					holder = o is GameObject ? (GameObject)o : o is Component ? ((Component)o).gameObject : null;
+					if (holder == null) continue;
+				}
+				if (!typeof(Component).IsAssignableFrom(f.FieldType)) continue;
+				var c = holder.GetComponent(f.FieldType) ?? holder.AddComponent(Concrete(f.FieldType));
+				f.SetValue(owner, c);
+			}
+		}
+
+		static Type Concrete(Type t)
+		{
+			if (t == typeof(Renderer)) return typeof(MeshRenderer);
+			if (t == typeof(Collider)) return typeof(BoxCollider);
+			if (t == typeof(Texture)) return typeof(Texture2D);
+			return t;
+		}
+
+		static bool IsAsset(Type t)
+		{
+			return t == typeof(Material) || t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Shader)
+				|| t == typeof(Mesh) || t == typeof(AudioClip) || t == typeof(Font) || t == typeof(TextAsset);
+		}
+		static Object Blank(Type t, string name)
+		{
+			if (t == typeof(Material)) return new Material((Shader)null) { name = name };
+			if (t == typeof(Texture) || t == typeof(Texture2D)) return new Texture2D(2, 2) { name = name };
+			if (t == typeof(Shader)) return Shader.Find(name);
+			if (t == typeof(Mesh)) return new Mesh { name = name };
+			if (t == typeof(AudioClip)) return new AudioClip { name = name };
+			if (t == typeof(Font)) return new Font { name = name };
+			return new TextAsset { name = name };
+		}
+
+		static GameObject NewChild(Transform parent, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent, false);
+			return go;
+		}
+
+		static object MakeValue(MonoBehaviour owner, FieldInfo f, string spec, int depth, HashSet<Component> filled)
+		{
+			var ft = f.FieldType;
+			if (ft == typeof(GameObject))
+			{
+				var go = NewChild(owner.transform, f.Name);
+				ApplySpec(go, spec, depth + 1, filled);
+				return go;
+			}
+			if (typeof(Component).IsAssignableFrom(ft)) return MakeComponent(owner.transform, f.Name, ft, spec, depth, filled);
+			if (IsAsset(ft)) return Blank(ft, f.Name);
+			if (ft.IsArray)
+			{
+				var el = ft.GetElementType();
+				bool comp = typeof(Component).IsAssignableFrom(el);
+				if (!(comp || el == typeof(GameObject) || IsAsset(el))) return null;
+				int n = 0;
+				foreach (var tok in spec.Split(' ')) if (tok.StartsWith("#")) int.TryParse(tok.Substring(1), out n);
+				var arr = Array.CreateInstance(el, n);
+				for (int i = 0; i < n; i++)
+				{
+					string name = f.Name + i;
+					object v = el == typeof(GameObject) ? NewChild(owner.transform, name)
+						: comp ? (object)MakeComponent(owner.transform, name, el, "", depth, filled) : Blank(el, name);
+					arr.SetValue(v, i);
+				}
+				return arr;
+			}
+			return null;
+		}
+
+		// A child named for the field holding the component (a Camera also gets a tk2dCamera when that type exists).
+		static Component MakeComponent(Transform parent, string name, Type ft, string spec, int depth, HashSet<Component> filled)
+		{
+			var child = NewChild(parent, name);
+			Component c;
+			if (ft == typeof(Transform)) c = child.transform;
+			else if (ft.IsAbstract && Concrete(ft) == ft) c = null;
+			else c = child.AddComponent(Concrete(ft));
+			if (ft == typeof(Camera))
+			{
+				var tk = Runtime.FindType("tk2dCamera");
+				if (tk != null && typeof(Component).IsAssignableFrom(tk)) child.AddComponent(tk);
+			}
+			ApplySpec(child, spec, depth + 1, filled);
+			FillAll(child, depth + 1, filled);
+			return c;
+		}
+
+		static void ApplySpec(GameObject go, string spec, int depth, HashSet<Component> filled)
+		{
+			foreach (var tok in spec.Split(' '))
+			{
+				if (tok.StartsWith("+")) AddNamed(go, tok.Substring(1));
+				else if (tok.StartsWith("/"))
+				{
+					var parts = tok.Substring(1).Split('+');
+					var child = NewChild(go.transform, parts[0]);
+					for (int i = 1; i < parts.Length; i++) AddNamed(child, parts[i]);
+					FillAll(child, depth + 1, filled);
+				}
+			}
+			FillAll(go, depth, filled);
+		}
+
+		static void AddNamed(GameObject go, string typeName)
+		{
+			var t = Runtime.FindType(typeName);
+			if (t == null || !typeof(Component).IsAssignableFrom(t)) return;
+			if (go.GetComponent(t) == null) go.AddComponent(t);
+		}
+	}
+}

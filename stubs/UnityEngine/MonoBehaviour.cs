@@ -1,0 +1,354 @@
+// Stands in for the Unity engine's MonoBehaviour with its life cycle (Awake, OnEnable, Start, Update, LateUpdate,
+// OnDisable, OnDestroy) and coroutines (null, WaitForSeconds, nested IEnumerator/Coroutine, WWW), plus the
+// frame loop, end-of-frame Destroy and message lookup that drive them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken, started;
+
+		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine, null); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			var m = Runtime.FindMethod(GetType(), methodName);
+			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+			var e = m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }) as IEnumerator;
+			return e == null ? null : Runtime.StartCoroutine(this, e, methodName);
+		}
+		public void StopCoroutine(Coroutine routine) { Runtime.StopCoroutines(this, c => c == routine); }
+		public void StopCoroutine(IEnumerator routine) { Runtime.StopCoroutines(this, c => c.routine == routine); }
+		public void StopCoroutine(string methodName) { Runtime.StopCoroutines(this, c => c.methodName == methodName); }
+		public void StopAllCoroutines() { Runtime.StopCoroutines(this, c => true); }
+		public static void print(object message) { Debug.Log(message); }
+	}
+
+	public class YieldInstruction { }
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal IEnumerator routine;
+		internal MonoBehaviour owner;
+		internal string methodName;
+		internal bool done;
+		internal object wait;
+		internal int waitFrame;
+		internal float waitUntil;
+	}
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float seconds;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+	// The world's bookkeeping: objects, life-cycle calls, coroutines, pending destroys.
+	internal static class Runtime
+	{
+		internal static readonly List<GameObject> Objects = new List<GameObject>();
+		static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+		internal static int frame;
+
+		internal static void Reset()
+		{
+			foreach (var go in Objects)
+			{
+				go.destroyed = true;
+				foreach (var c in go.components) c.destroyed = true;
+			}
+			Objects.Clear();
+			foreach (var c in coroutines) c.done = true;
+			coroutines.Clear();
+			pendingDestroy.Clear();
+			frame = 0;
+		}
+
+		// ---- reflection helpers ----
+		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+		internal static MethodInfo FindMethod(Type type, string name)
+		{
+			Dictionary<string, MethodInfo> byName;
+			if (!methods.TryGetValue(type, out byName)) methods[type] = byName = new Dictionary<string, MethodInfo>();
+			MethodInfo found;
+			if (byName.TryGetValue(name, out found)) return found;
+			for (var t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
+				foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition)
+					{
+						if (found == null || m.GetParameters().Length < found.GetParameters().Length) found = m;
+					}
+			byName[name] = found;
+			return found;
+		}
+
+		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+		// A type by its short or full name in any loaded assembly (for the other stand-ins' and the game's types).
+		internal static Type FindType(string name)
+		{
+			Type t;
+			if (types.TryGetValue(name, out t) && t != null) return t;
+			t = null;
+			var asms = new List<Assembly> { typeof(Runtime).Assembly };
+			asms.AddRange(AppDomain.CurrentDomain.GetAssemblies());
+			foreach (var asm in asms)
+			{
+				Type[] all;
+				try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types; }
+				foreach (var x in all)
+					if (x != null && (x.Name == name || x.FullName == name) && !x.IsNested) { t = x; break; }
+				if (t != null) break;
+			}
+			types[name] = t;
+			return t;
+		}
+
+		internal static object ConvertArg(object value, Type to)
+		{
+			if (value == null || to.IsInstanceOfType(value)) return value;
+			try
+			{
+				if (to.IsEnum) return value is string ? Enum.Parse(to, (string)value) : Enum.ToObject(to, value);
+				if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(to))
+					return Convert.ChangeType(value, to, System.Globalization.CultureInfo.InvariantCulture);
+			}
+			catch (Exception) { }
+			return value;
+		}
+
+		internal static object Invoke(object target, MethodInfo m, object[] args)
+		{
+			try
+			{
+				var r = m.Invoke(target, args);
+				var e = r as IEnumerator;
+				if (e != null && target is MonoBehaviour) StartCoroutine((MonoBehaviour)target, e, m.Name);
+				return r;
+			}
+			catch (TargetInvocationException ex) { LogException(ex.InnerException ?? ex); }
+			catch (ArgumentException ex) { Debug.LogError("Failed to call " + m.Name + ": " + ex.Message); }
+			return null;
+		}
+		internal static void Call(MonoBehaviour mb, string name)
+		{
+			var m = FindMethod(mb.GetType(), name);
+			if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
+		}
+		internal static void LogException(Exception e)
+		{
+			Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+		}
+
+		// ---- life cycle ----
+		internal static void Activate(MonoBehaviour mb)
+		{
+			if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
+			if (mb.enabled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable");
+		}
+		internal static void EnabledChanged(MonoBehaviour mb, bool on)
+		{
+			if (!mb.awoken) { Activate(mb); return; }
+			Call(mb, on ? "OnEnable" : "OnDisable");
+		}
+		static void Deactivate(MonoBehaviour mb)
+		{
+			if (mb.awoken && mb.enabled) Call(mb, "OnDisable");
+			StopCoroutines(mb, c => true);
+		}
+		// The subtree whose active-in-hierarchy state changed with go.
+		static List<GameObject> Affected(GameObject go)
+		{
+			var list = new List<GameObject>();
+			var stack = new Stack<GameObject>();
+			stack.Push(go);
+			while (stack.Count > 0)
+			{
+				var g = stack.Pop();
+				list.Add(g);
+				for (int i = g.transform.children.Count - 1; i >= 0; i--)
+				{
+					var c = g.transform.children[i].gameObject;
+					if (c.activeSelf) stack.Push(c);
+				}
+			}
+			return list;
+		}
+		internal static void HierarchyActiveChanged(GameObject go, bool active)
+		{
+			foreach (var g in Affected(go))
+				foreach (var c in g.components.ToArray())
+				{
+					var mb = c as MonoBehaviour;
+					if (mb == null || mb.destroyed) continue;
+					if (active) { if (g.activeInHierarchy) Activate(mb); }
+					else Deactivate(mb);
+				}
+		}
+
+		internal static void QueueDestroy(Object obj, float when) { pendingDestroy.Add(new KeyValuePair<Object, float>(obj, when)); }
+		internal static void DestroyNow(Object obj)
+		{
+			if (ReferenceEquals(obj, null) || obj.destroyed) return;
+			var go = obj as GameObject;
+			if (go != null)
+			{
+				var all = new List<GameObject>();
+				var stack = new Stack<GameObject>();
+				stack.Push(go);
+				while (stack.Count > 0)
+				{
+					var g = stack.Pop();
+					all.Add(g);
+					foreach (var c in g.transform.children) stack.Push(c.gameObject);
+				}
+				foreach (var g in all)
+				{
+					bool on = g.activeInHierarchy;
+					foreach (var c in g.components.ToArray())
+					{
+						var mb = c as MonoBehaviour;
+						if (mb == null || mb.destroyed) continue;
+						if (on) Deactivate(mb); else StopCoroutines(mb, x => true);
+						if (mb.awoken) Call(mb, "OnDestroy");
+					}
+				}
+				go.transform.DetachForDestroy();
+				foreach (var g in all)
+				{
+					g.destroyed = true;
+					foreach (var c in g.components) c.destroyed = true;
+					Objects.Remove(g);
+				}
+				return;
+			}
+			var comp = obj as Component;
+			if (comp != null)
+			{
+				if (comp is Transform) { Debug.LogError("Can't destroy Transform component of '" + comp.name + "'."); return; }
+				var mb = comp as MonoBehaviour;
+				if (mb != null)
+				{
+					if (mb.gameObject.activeInHierarchy) Deactivate(mb); else StopCoroutines(mb, x => true);
+					if (mb.awoken) Call(mb, "OnDestroy");
+				}
+				comp.destroyed = true;
+				comp.gameObject.components.Remove(comp);
+				return;
+			}
+			obj.destroyed = true;
+		}
+
+		// ---- coroutines ----
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		{
+			if (routine == null) return null;
+			if (!owner.gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+				return null;
+			}
+			var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			coroutines.Add(co);
+			Step(co);
+			return co;
+		}
+		static void Step(Coroutine co)
+		{
+			while (!co.done)
+			{
+				bool more;
+				try { more = co.routine.MoveNext(); }
+				catch (Exception e) { LogException(e); more = false; }
+				if (co.done) return;
+				if (!more) { Finish(co); return; }
+				object y = co.routine.Current;
+				if (y is IEnumerator) y = StartCoroutine(co.owner, (IEnumerator)y, null);
+				co.wait = y;
+				co.waitFrame = frame;
+				if (y is WaitForSeconds) co.waitUntil = Time.time + ((WaitForSeconds)y).seconds;
+				var nested = y as Coroutine;
+				if (nested != null && nested.done) continue;
+				return;
+			}
+		}
+		static void Finish(Coroutine co)
+		{
+			co.done = true;
+			coroutines.Remove(co);
+			foreach (var w in coroutines.ToArray())
+				if (!w.done && w.wait == co) Step(w);
+		}
+		static bool Ready(Coroutine co)
+		{
+			var w = co.wait;
+			if (w == null) return frame > co.waitFrame;
+			if (w is WaitForSeconds) return frame > co.waitFrame && Time.time >= co.waitUntil - 1e-5f;
+			if (w is Coroutine) return ((Coroutine)w).done;
+			if (w is WWW) return ((WWW)w).isDone;
+			return frame > co.waitFrame;
+		}
+		internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> which)
+		{
+			foreach (var c in coroutines.ToArray())
+				if (c.owner == (object)owner && which(c)) { c.done = true; coroutines.Remove(c); }
+		}
+		static void RunCoroutines()
+		{
+			foreach (var co in coroutines.ToArray())
+			{
+				if (co.done) continue;
+				if (co.owner.destroyed) { co.done = true; coroutines.Remove(co); continue; }
+				if (Ready(co)) Step(co);
+			}
+		}
+
+		// ---- the frame ----
+		static List<MonoBehaviour> LiveBehaviours()
+		{
+			var list = new List<MonoBehaviour>();
+			foreach (var go in Objects.ToArray())
+			{
+				if (go.destroyed || !go.activeInHierarchy) continue;
+				foreach (var c in go.components)
+				{
+					var mb = c as MonoBehaviour;
+					if (mb != null) list.Add(mb);
+				}
+			}
+			return list;
+		}
+		static bool Runs(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
+
+		internal static void Frame()
+		{
+			frame++;
+			Time.Advance(EngineHost.FrameTime);
+			List<MonoBehaviour> pending;
+			do
+			{
+				pending = LiveBehaviours().FindAll(mb => Runs(mb) && mb.awoken && !mb.started);
+				foreach (var mb in pending)
+				{
+					if (!Runs(mb) || mb.started) continue;
+					mb.started = true;
+					var m = FindMethod(mb.GetType(), "Start");
+					if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
+				}
+			} while (pending.Count > 0);
+			foreach (var mb in LiveBehaviours())
+				if (Runs(mb) && mb.started) Call(mb, "Update");
+			RunCoroutines();
+			foreach (var mb in LiveBehaviours())
+				if (Runs(mb) && mb.started) Call(mb, "LateUpdate");
+			EngineHost.RaiseFrame();
+			foreach (var p in pendingDestroy.ToArray())
+				if (p.Value <= Time.time + 1e-5f) { pendingDestroy.Remove(p); DestroyNow(p.Key); }
+			Input.EndFrame();
+		}
+	}
+}

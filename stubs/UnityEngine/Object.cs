@@ -1,0 +1,138 @@
+// Stands in for the Unity engine's Object base class (names, instance ids, Destroy, Instantiate, Find), ScriptableObject and the script attributes.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		static int nextId = 1;
+		int instanceId;
+		internal bool destroyed;
+		string objName = "";
+
+		public Object() { instanceId = nextId++; }
+
+		public virtual string name { get { return objName; } set { objName = value ?? ""; } }
+		public int GetInstanceID() { return instanceId; }
+		public override string ToString() { return name + " (" + GetType().Name + ")"; }
+
+		// The engine's "fake null": a destroyed object compares equal to null.
+		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
+		public static bool operator ==(Object a, Object b)
+		{
+			if (IsNull(a) && IsNull(b)) return true;
+			return ReferenceEquals(a, b);
+		}
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+		public static implicit operator bool(Object o) { return !IsNull(o); }
+		public override bool Equals(object o) { return o is Object ? this == (Object)o : (o == null && destroyed); }
+		public override int GetHashCode() { return instanceId; }
+
+		// Destroyed at the end of the current frame (GameObject, Component or asset).
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+		public static void Destroy(Object obj, float t)
+		{
+			if (IsNull(obj)) return;
+			Runtime.QueueDestroy(obj, Time.time + t);
+		}
+		public static void DestroyImmediate(Object obj) { Runtime.DestroyNow(obj); }
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Runtime.DestroyNow(obj); }
+		public static void DontDestroyOnLoad(Object obj) { }
+
+		// A prefab made by the loader is built again; a scene object gets a fresh object with the same
+		// component types; assets are copied member by member.
+		public static Object Instantiate(Object original)
+		{
+			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			var go = original as GameObject;
+			if (go != null) return InstantiateGameObject(go);
+			var comp = original as Component;
+			if (comp != null) return InstantiateGameObject(comp.gameObject).GetComponent(comp.GetType());
+			var copy = (Object)original.MemberwiseClone();
+			copy.destroyed = false;
+			copy.instanceId = nextId++;
+			copy.name = original.name + "(Clone)";
+			return copy;
+		}
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+		{
+			var o = Instantiate(original);
+			var t = o is GameObject ? ((GameObject)o).transform : o is Component ? ((Component)o).transform : null;
+			if (t != null) { t.position = position; t.rotation = rotation; }
+			return o;
+		}
+		static GameObject InstantiateGameObject(GameObject original)
+		{
+			if (original.prefabType != null)
+			{
+				var made = Loader.BuildPrefab(original.prefabType, true);
+				made.name = original.name + "(Clone)";
+				return made;
+			}
+			var go = new GameObject(original.name + "(Clone)");
+			go.SetActive(false);
+			go.tag = original.tag;
+			go.transform.localPosition = original.transform.localPosition;
+			go.transform.localRotation = original.transform.localRotation;
+			go.transform.localScale = original.transform.localScale;
+			foreach (var c in original.GetComponents<Component>())
+				if (!(c is Transform) && go.GetComponent(c.GetType()) == null) go.AddComponent(c.GetType());
+			go.SetActive(original.activeSelf);
+			return go;
+		}
+
+		public static Object FindObjectOfType(Type type)
+		{
+			var all = FindObjectsOfType(type);
+			return all.Length > 0 ? all[0] : null;
+		}
+		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+		// Active objects only, as in the engine.
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			var list = new List<Object>();
+			foreach (var go in Runtime.Objects)
+			{
+				if (go.destroyed || !go.activeInHierarchy) continue;
+				if (type.IsAssignableFrom(typeof(GameObject))) { list.Add(go); continue; }
+				foreach (var c in go.components)
+					if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
+			}
+			return list.ToArray();
+		}
+		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
+	}
+
+	// An asset class; Resources.Load(path, typeof(X)) fills one from JSON.
+	public class ScriptableObject : Object
+	{
+		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type); }
+		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+	}
+
+	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ExecuteInEditMode : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+
+	// AddComponent adds the required components first.
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0, m_Type1, m_Type2;
+		public RequireComponent(Type t) { m_Type0 = t; }
+		public RequireComponent(Type t0, Type t1) { m_Type0 = t0; m_Type1 = t1; }
+		public RequireComponent(Type t0, Type t1, Type t2) { m_Type0 = t0; m_Type1 = t1; m_Type2 = t2; }
+	}
+}
