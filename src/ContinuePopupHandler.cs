@@ -34,12 +34,12 @@ public class ContinuePopupHandler : MonoBehaviour, IHandlerBase, IPopupWnd {
 	
 	void OnClickStartNew() {			
 		SingletonMonoBehaviour<SoundManager>.Instance.Play("btn", SingletonMonoBehaviour<Director>.Instance.volumeRate);
-		// Play time is reset and saved before starting over; for package number 0 the progress
-		// image is also set from today's day of month.
+		// Play time is reset and saved before starting over; for the daily pack (the second-to-last
+		// package) the progress image is also set from today's day of month.
 		DataContainer<Root>.Data.currentLevel.record.playTime = 0;
 		DataContainer<Root>.Data.currentLevel.SaveContext();
 		
-		if( DataContainer<Root>.Data.currentPackage.num == 0 )
+		if( DataContainer<Root>.Data.currentPackage.num == DataContainer<Root>.Data.packages[DataContainer<Root>.Data.packages.Length - 2].num )
 		{
 			DataContainer<Root>.Data.currentLevel.record.progressImageNum = System.DateTime.Now.Day;
 			DataContainer<Root>.Data.currentLevel.SaveContext();

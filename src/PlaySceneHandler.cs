@@ -531,7 +531,7 @@ public class PlaySceneHandler : MonoBehaviour, IHandlerBase, IGameScene {
 
 	/// <summary>
 	/// Unlocks the bonus packs: three fully starred packages without an iap unlock the
-	/// third-to-last package, and one fully starred iap package unlocks the second-to-last. The
+	/// fourth-to-last package, and one fully starred iap package unlocks the third-to-last. The
 	/// last package is left out of both counts.
 	/// </summary>
 	private void CheckStarRate() {
@@ -555,15 +555,15 @@ public class PlaySceneHandler : MonoBehaviour, IHandlerBase, IGameScene {
 		int count = DataContainer<Data.Root>.Data.packages.Length;
 
 		if(countB3star >= 3) {
-			// Both unlocks reuse the positions count-3 and count-2, so these packages must stay at
+			// Both unlocks reuse the positions count-4 and count-3, so these packages must stay at
 			// those places from the end of the array.
-			DataContainer<Data.Root>.Data.packages[count-3].record.isLock = false;
-			DataContainer<Data.Root>.Data.packages[count-3].SaveContext();
+			DataContainer<Data.Root>.Data.packages[count-4].record.isLock = false;
+			DataContainer<Data.Root>.Data.packages[count-4].SaveContext();
 		}
 
 		if(countIAP3star >= 1) {
-			DataContainer<Data.Root>.Data.packages[count-2].record.isLock = false;
-			DataContainer<Data.Root>.Data.packages[count-2].SaveContext();
+			DataContainer<Data.Root>.Data.packages[count-3].record.isLock = false;
+			DataContainer<Data.Root>.Data.packages[count-3].SaveContext();
 		}
 	}
 	

@@ -25,12 +25,13 @@ public class ResetPopupHandler : MonoBehaviour, IHandlerBase, IPopupWnd {
     }
 	
 	/// <summary>
-	/// Deletes every in-progress save, then clears each level's record across all packages and
-	/// saves each.
+	/// Deletes every in-progress save and clears the resume key (as InProgress's delete-all does),
+	/// then clears each level's record across all packages and saves each.
 	/// </summary>
 	void OnClickOK() {	
 		SingletonMonoBehaviour<SoundManager>.Instance.Play("btn", SingletonMonoBehaviour<Director>.Instance.volumeRate);		
 		
+		PlayerPrefs.SetString("PlayingPuzzleKey", string.Empty);
 		string[] saveDataKeys = SaveInstantData.GetSaveDataKeys();
 		foreach(string key in saveDataKeys)
 		{

@@ -26,8 +26,9 @@ namespace UnityEngine
 			ServerPath = serverPath;
 			PhotoPath = photoPath;
 			if (!string.IsNullOrEmpty(dataPath)) Directory.CreateDirectory(dataPath);
-			Screen.width = screenWidth;
-			Screen.height = screenHeight;
+			// The game runs in landscape (its player setting): the longer side of the device is the width.
+			Screen.width = Math.Max(screenWidth, screenHeight);
+			Screen.height = Math.Min(screenWidth, screenHeight);
 			Screen.dpi = dpi;
 			Random.Seed(seed);
 			Time.Reset();

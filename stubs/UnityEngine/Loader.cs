@@ -15,6 +15,8 @@ namespace UnityEngine
 		//   own         the field is the holder's own component (added if missing)
 		//   @other      the component sits on the object of the holder's field `other`
 		//   /Name+A+B   the field's object has a child Name holding A and B
+		//   ^other      the field's object sits under the object of the holder's field `other`
+		//   >Method     the field's scrollbar or button sends Method to the scene root
 		static readonly Dictionary<string, string> Table = new Dictionary<string, string>
 		{
 			// Scroll areas whose BoxCollider the lists resize.
@@ -23,8 +25,17 @@ namespace UnityEngine
 			{ "LevelSceneHandler.scrollableArea", "+BoxCollider" },
 			{ "PackageSceneHandler.scrollableArea", "+BoxCollider" },
 			{ "StoreSceneHandler.scrollableArea", "+BoxCollider" },
-			// The store's pager: a press on "Recommend" lets the finger page sideways.
-			{ "StoreSceneHandler.pager", "/Recommend+BoxCollider" },
+			// The store's pager: its page "Recommend" shows a promoted pack and is a button; a press on it
+			// lets the finger page sideways. The pager and the scroll area each take the drag through their
+			// own tk2dUIItem, and the list's contents are the scroll area's content container.
+			{ "StoreSceneHandler.pager", "/Recommend+BoxCollider+tk2dUIItem+RecommendPackHandler" },
+			{ "StoreSceneHandler.scrollableAreaXUiitem", "@pager" },
+			{ "StoreSceneHandler.scrollableAreaYUiitem", "@scrollableArea" },
+			{ "StoreSceneHandler.contents", "@scrollableArea.contentContainer" },
+			// Store and purchase: the offline icons and package 0's description block draw.
+			{ "RecommendPackHandler.wifi", "+tk2dSprite" }, { "MorePackageWidgetHandler.wifi", "+tk2dSprite" },
+			{ "MorePackagePreviewHandler.wifi", "+tk2dSprite" }, { "BuyPackageSceneHandler.description", "+tk2dSprite" },
+			{ "StoreSceneHandler.title", "+tk2dSprite" }, { "StoreSceneHandler.soldOut", "+tk2dSprite" },
 			// Ten piece-count frames (read backwards), drawn by the frame's renderer.
 			{ "ChoosePlaySceneHandler.pieceFrames", "#10" },
 			{ "ChoosePlaySceneHandler.pieceFrame", "+MeshRenderer" },
@@ -34,7 +45,12 @@ namespace UnityEngine
 			{ "PlaySceneHandler.resultContainer", "/SideBG+BoxCollider+MeshRenderer" },
 			{ "PlaySceneHandler.leftSideMenuContainer", "/SideBG+BoxCollider+MeshRenderer" },
 			{ "PlaySceneHandler.rightSideMenuContainer", "/SideBG+BoxCollider+MeshRenderer" },
-			{ "PuzzleCtrl.shadowGroup", "+MeshFilter +MeshRenderer" },
+			{ "PuzzleCtrl.shadowGroup", "+MeshFilter +MeshRenderer ^puzzles" },
+			// The board, its pictures and the pieces' container zoom and move with `puzzles`.
+			{ "PuzzleCtrl.container", "^puzzles" },
+			{ "PuzzleCtrl.board", "^puzzles" },
+			{ "PuzzleCtrl.preview", "^puzzles" },
+			{ "PuzzleCtrl.hintPreview", "^puzzles" },
 			{ "Loading.message", "+TextMesh" },
 			// A piece: its own collider (the ray finds the PieceHandler on the hit object), mesh and renderer;
 			// shadow, edge and cache quads.
@@ -56,6 +72,22 @@ namespace UnityEngine
 			{ "PackageHandler.newGO", "+tk2dSprite" },
 			{ "MorePackagePreviewHandler", "+BoxCollider +tk2dUIItem" },
 			{ "MorePackageWidgetHandler", "+BoxCollider +tk2dUIItem" },
+			{ "InProgressWidgetHandler", "+BoxCollider +tk2dUIItem" },
+			// The piece-count slider tells the scene when it moves.
+			{ "ChoosePlaySceneHandler.fieldHeightSlider", ">OnChangeScroll" },
+			// Icons, checks and marks that the code only shows or hides: each draws a sprite.
+			{ "Loading.circle", "+tk2dSprite" },
+			{ "PackageHandler.lockObj", "+tk2dSprite" }, { "PackageHandler.wifi", "+tk2dSprite" },
+			{ "PackageHandler.perfect", "+tk2dSprite" }, { "PackageHandler.starRate", "+tk2dSprite" },
+			{ "LevelWidgetHandler.wifi", "+tk2dSprite" },
+			{ "InProgressWidgetHandler.wifi", "+tk2dSprite" }, { "InProgressWidgetHandler.deleteBtn", "+tk2dSprite" },
+			{ "InProgressSceneHandler.editBtn", "+tk2dSprite" }, { "InProgressSceneHandler.deleteUI", "+tk2dSprite" },
+			{ "ChoosePlaySceneHandler.wifi", "+tk2dSprite" }, { "ChoosePlaySceneHandler.rotateCheck", "+tk2dSprite" },
+			{ "ChoosePlaySceneHandler.cameraBtn", "+tk2dSprite" }, { "ChoosePlaySceneHandler.choosePhotoText", "+tk2dSprite" },
+			{ "OptionSceneHandler.bgmCheck", "+tk2dSprite" }, { "OptionSceneHandler.sfxCheck", "+tk2dSprite" },
+			{ "OptionSceneHandler.showPuzzlePreviewCheck", "+tk2dSprite" }, { "OptionSceneHandler.showPieceShadowCheck", "+tk2dSprite" },
+			{ "OptionSceneHandler.showTimeCheck", "+tk2dSprite" }, { "OptionSceneHandler.organizedScatterCheck", "+tk2dSprite" },
+			{ "IntroSceneHandler.playBtn", "+tk2dSprite" }, { "IntroSceneHandler.touchToStart", "+tk2dSprite" },
 		};
 
 		const int MaxDepth = 3;
@@ -95,7 +127,10 @@ namespace UnityEngine
 			var t = Runtime.FindType(name + "Handler");
 			if (t == null || !typeof(Component).IsAssignableFrom(t))
 				Debug.LogError("LoadLevelAdditive: no component " + name + "Handler");
-			Build(name, t != null && typeof(Component).IsAssignableFrom(t) ? t : null, true);
+			var root = Build(name, t != null && typeof(Component).IsAssignableFrom(t) ? t : null, true);
+			// Unity finishes loading a level before anything uses it, so its scripts have started
+			// (Start) by the time the loader's caller enters it.
+			Runtime.StartUnder(root);
 		}
 
 		// Built inactive, so Awake/OnEnable run once everything is in place.
@@ -155,8 +190,16 @@ namespace UnityEngine
 				GameObject holder = owner.gameObject;
 				if (kv.Value.StartsWith("@"))
 				{
-					var other = owner.GetType().GetField(kv.Value.Substring(1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					// "@other.field": the object held in that field of the component in `other`.
+					string[] path = kv.Value.Substring(1).Split('.');
+					var other = owner.GetType().GetField(path[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 					var o = other == null ? null : other.GetValue(owner);
+					if (path.Length > 1 && o != null)
+					{
+						var inner = o.GetType().GetField(path[1]);
+						o = inner == null ? null : inner.GetValue(o);
+						if (f.FieldType == typeof(GameObject)) { f.SetValue(owner, o); continue; }
+					}
 					holder = o is GameObject ? (GameObject)o : o is Component ? ((Component)o).gameObject : null;
 					if (holder == null) continue;
 				}
@@ -164,7 +207,17 @@ namespace UnityEngine
 				var c = holder.GetComponent(f.FieldType) ?? holder.AddComponent(Concrete(f.FieldType));
 				f.SetValue(owner, c);
 			}
+			foreach (var f in InspectorFields(owner.GetType()))
+			{
+				string under = Array.Find(Spec(owner.GetType().Name + "." + f.Name).Split(' '), tok => tok.StartsWith("^"));
+				if (under == null) continue;
+				var other = owner.GetType().GetField(under.Substring(1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				GameObject child = ObjectOf(f.GetValue(owner)), parent = other == null ? null : ObjectOf(other.GetValue(owner));
+				if (child != null && parent != null) child.transform.SetParent(parent.transform, false);
+			}
 		}
+
+		static GameObject ObjectOf(object o) { return o is GameObject ? (GameObject)o : o is Component ? ((Component)o).gameObject : null; }
 
 		static Type Concrete(Type t)
 		{
@@ -206,7 +259,13 @@ namespace UnityEngine
 				ApplySpec(go, spec, depth + 1, filled);
 				return go;
 			}
-			if (typeof(Component).IsAssignableFrom(ft)) return MakeComponent(owner.transform, f.Name, ft, spec, depth, filled);
+			if (typeof(Component).IsAssignableFrom(ft))
+			{
+				var made = MakeComponent(owner.transform, f.Name, ft, spec, depth, filled);
+				foreach (var tok in spec.Split(' '))
+					if (tok.StartsWith(">") && made != null) Wire(made, owner.transform.root.gameObject, tok.Substring(1));
+				return made;
+			}
 			if (IsAsset(ft)) return Blank(ft, f.Name);
 			if (ft.IsArray)
 			{
@@ -260,6 +319,16 @@ namespace UnityEngine
 				}
 			}
 			FillAll(go, depth, filled);
+		}
+
+		// Sets the component's sendMessageTarget and its SendMessageOn...MethodName field.
+		static void Wire(Component c, GameObject target, string method)
+		{
+			foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (f.Name == "sendMessageTarget") f.SetValue(c, target);
+				else if (f.FieldType == typeof(string) && f.Name.StartsWith("SendMessageOn") && f.Name.EndsWith("MethodName")) f.SetValue(c, method);
+			}
 		}
 
 		static void AddNamed(GameObject go, string typeName)

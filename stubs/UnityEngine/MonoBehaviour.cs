@@ -324,6 +324,21 @@ namespace UnityEngine
 		}
 		static bool Runs(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
 
+		// Starts the awoken behaviours under root that have not started yet.
+		internal static void StartUnder(GameObject root)
+		{
+			foreach (var mb in LiveBehaviours())
+			{
+				if (!Runs(mb) || !mb.awoken || mb.started) continue;
+				Transform t = mb.transform;
+				while (t != null && t != root.transform) t = t.parent;
+				if (t == null) continue;
+				mb.started = true;
+				var m = FindMethod(mb.GetType(), "Start");
+				if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
+			}
+		}
+
 		internal static void Frame()
 		{
 			frame++;

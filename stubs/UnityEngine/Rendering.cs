@@ -371,7 +371,11 @@ namespace UnityEngine
 		{
 			Debug.Log("[Sound] play " + (c == null ? "(no clip)" : c.name) + " volume " + (volume * volumeScale).ToString("0.##") + (mute ? " muted" : ""));
 		}
-		public void Stop() { playing = false; }
+		public void Stop()
+		{
+			if (isPlaying) Debug.Log("[Sound] stop " + (clip == null ? "(no clip)" : clip.name));
+			playing = false;
+		}
 		public void Pause() { playing = false; }
 	}
 }

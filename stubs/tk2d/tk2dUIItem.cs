@@ -7,8 +7,8 @@ public class tk2dUIItem : MonoBehaviour
 	public GameObject sendMessageTarget;
 	public string SendMessageOnClickMethodName = "";
 
-	// Set by the store scene to tell its scrollable area which axis the drag moves (the game's
-	// own addition to the library); nothing here reads it.
+	// Set by the store scene to tell its scrollable area or pager that the drag is theirs (the
+	// game's own addition to the library); they clear it when the finger lets go.
 	public bool isMove;
 
 	// A press and release on the button: hands the click on to the target.

@@ -64,6 +64,25 @@ public class tk2dUIScrollPage : MonoBehaviour
 			ChangePage(_currentPage - 1, true);
 	}
 
+	Vector3 pressMouse;
+
+	// A swipe: while this pager's tk2dUIItem has isMove set (the game sets it once it knows the
+	// drag is sideways), letting go turns the page the way the finger went, left for the next.
+	void Update()
+	{
+		if (Input.GetMouseButtonDown(0))
+			pressMouse = Input.mousePosition;
+		tk2dUIItem item = GetComponent<tk2dUIItem>();
+		if (item == null || !item.isMove || !Input.GetMouseButtonUp(0))
+			return;
+		item.isMove = false;
+		float dx = Input.mousePosition.x - pressMouse.x;
+		if (dx < 0)
+			NextPage();
+		else if (dx > 0)
+			PrevPage();
+	}
+
 	IScrollPage FindReceiver()
 	{
 		for (Transform t = transform; t != null; t = t.parent)
