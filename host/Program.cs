@@ -66,8 +66,11 @@ public class HostRunner
 			Frames(1);
 			return true;
 		case "touch":
-			TouchPhase phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[2], true);
-			Input.SetTouches(new[] { new Touch(int.Parse(w[1]), phase, new Vector2(Number(w[3]), Number(w[4]))) });
+			// FINGER PHASE X Y, repeated for more fingers in the same frame (a pinch).
+			var touches = new List<Touch>();
+			for (int i = 1; i + 3 < w.Length; i += 4)
+				touches.Add(new Touch(int.Parse(w[i]), (TouchPhase)Enum.Parse(typeof(TouchPhase), w[i + 1], true), new Vector2(Number(w[i + 2]), Number(w[i + 3]))));
+			Input.SetTouches(touches.ToArray());
 			Frames(1);
 			return true;
 		case "mouse":
@@ -174,6 +177,9 @@ public class HostRunner
 	/// <summary>What an object draws: its text, sprite or texture name; null when it draws nothing.</summary>
 	static string Shows(GameObject o)
 	{
+		Vector3 scale = o.transform.lossyScale;
+		if (scale.x == 0f || scale.y == 0f)
+			return null;
 		tk2dTextMesh text2d = o.GetComponent<tk2dTextMesh>();
 		if (text2d != null)
 			return "text \"" + text2d.text + "\"";

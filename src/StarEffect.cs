@@ -2,7 +2,7 @@ using UnityEngine;
 using Holoville.HOTween;
 
 /// <summary>
-/// One star of the result panel: hidden by Reset, then popped in by ShowEffect (it grows from
+/// One star of the result panel: hidden at first and by Reset, then popped in by ShowEffect (it grows from
 /// nothing, just past its full size and back, over duration seconds).
 /// </summary>
 public class StarEffect : MonoBehaviour
@@ -12,9 +12,11 @@ public class StarEffect : MonoBehaviour
 	Vector3 shownScale = Vector3.one;
 	bool awake;
 
+	// A star is hidden until its effect shows it.
 	void Awake()
 	{
 		RememberScale();
+		transform.localScale = Vector3.zero;
 	}
 
 	// The scale the star is shown at is the one it was made with.

@@ -108,7 +108,7 @@ public class LaunchTests
 		Assert.Contains("analytics: startStageEvent(flowers_1)", output);
 		Assert.Contains("[Sound] play play_bgm volume 1 loop", output);
 		Assert.DoesNotContain("[Sound] play bgm", output);
-		Assert.Contains("PlayScene/puzzleCtrl/container/PG", output);
+		Assert.Contains("PlayScene/puzzleCtrl/puzzles/container/PG", output);
 		Assert.DoesNotContain("[Error]", output);
 	}
 

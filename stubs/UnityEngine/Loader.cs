@@ -10,10 +10,11 @@ namespace UnityEngine
 	internal static class Loader
 	{
 		// Key "Type.field" (or "Type" for the root object that holds Type). Value: specs separated by spaces:
-		//   #N          a component/asset array of N elements
+		//   #N          a component/asset array of N elements (a component element gets the other specs)
 		//   +Comp       the field's object also holds Comp (type name; skipped if no such type is loaded)
 		//   own         the field is the holder's own component (added if missing)
 		//   @other      the component sits on the object of the holder's field `other`
+		//   @other.f    the field holds what field f of the holder's `other` holds
 		//   /Name+A+B   the field's object has a child Name holding A and B
 		//   ^other      the field's object sits under the object of the holder's field `other`
 		//   >Method     the field's scrollbar or button sends Method to the scene root
@@ -40,7 +41,7 @@ namespace UnityEngine
 			{ "ChoosePlaySceneHandler.pieceFrames", "#10" },
 			{ "ChoosePlaySceneHandler.pieceFrame", "+MeshRenderer" },
 			// Result stars, the loading block, and the side panels' "SideBG" measured for the slides.
-			{ "PlaySceneHandler.star", "#3" },
+			{ "PlaySceneHandler.star", "#3 +tk2dSprite" },
 			{ "PlaySceneHandler.messageBlock", "+Loading" },
 			{ "PlaySceneHandler.resultContainer", "/SideBG+BoxCollider+MeshRenderer" },
 			{ "PlaySceneHandler.leftSideMenuContainer", "/SideBG+BoxCollider+MeshRenderer" },
@@ -279,7 +280,7 @@ namespace UnityEngine
 				{
 					string name = f.Name + i;
 					object v = el == typeof(GameObject) ? NewChild(owner.transform, name)
-						: comp ? (object)MakeComponent(owner.transform, name, el, "", depth, filled) : Blank(el, name);
+						: comp ? (object)MakeComponent(owner.transform, name, el, spec, depth, filled) : Blank(el, name);
 					arr.SetValue(v, i);
 				}
 				return arr;

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class PlayTests
+{
+	const string Tablet = "--screen 1536x2048 --dpi 264";
+	// Solves the tutorial on the phone by placing every piece (seed 1), then goes on to ChoosePlay.
+	const string TutorialPhone = "wait 1; mouse down 500 900; wait 5; d 1654 366 704 872; d 1736 96 958 872; d 342 528 1292 872; d 1574 234 624 568; d 206 150 1038 538; d 1790 258 1292 538; d 72 204 624 204; d 1520 420 958 204; d 1574 96 1292 204; wait 5; click PlayScene OnClickNext; wait 1; ";
+
+	// "d X0 Y0 X1 Y1" drags one finger from one point to another.
+	static string Expand(string script)
+	{
+		return Regex.Replace(script, @"\bd (\d+) (\d+) (\d+) (\d+)", m => {
+			int[] v = Enumerable.Range(1, 4).Select(i => int.Parse(m.Groups[i].Value)).ToArray();
+			return string.Format("touch 0 began {0} {1}; touch 0 moved {2} {3}; touch 0 moved {4} {5}; touch 0 ended {4} {5}",
+				v[0], v[1], (v[0] + v[2]) / 2, (v[1] + v[3]) / 2, v[2], v[3]);
+		});
+	}
+
+	static string[] Run(string data, string script, string screen = null)
+	{
+		var args = new List<string> { "--data", data };
+		if (screen != null) args.AddRange(screen.Split(' '));
+		string output = GameHost.Run(Expand(script), args.ToArray());
+		// offline, the package list's picture downloads fail
+		Assert.DoesNotContain("[Error]", Regex.Replace(output, @"\[Error\] AssetBundleManager error.*", ""));
+		return Regex.Split(output, "(?=scene: )");   // [0]: before the first screen, then one part a screen
+	}
+
+	static string[] Pieces(string part)
+	{
+		return part.Split('\n').Where(l => l.Contains("/container/")).Select(l => l.Trim()).OrderBy(l => l).ToArray();
+	}
+
+	static Dictionary<string, string> Prefs(string data)
+	{
+		var json = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
+		return json.RootElement.GetProperty("strings").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString());
+	}
+
+	[Theory]
+	[InlineData(null, "d 1654 366 1482 96; wait 1; screen; d 342 528 1292 872; d 1574 234 624 568; d 206 150 1038 538; d 1790 318 1292 598; d 72 204 624 204; d 1520 420 958 204; d 1574 96 1292 204; d 1432 178 654 872",
+		"OnClickNext", "ChoosePlayScene")]
+	[InlineData(Tablet, "d 1743 548 350 1441; d 1740 575 1381 229; wait 1; screen; d 302 752 1449 1193; d 1640 367 493 795; d 233 168 1021 665; d 1809 426 1449 785; d 233 337 593 337; d 347 1277 1021 337; d 1640 199 1349 337; d 1381 173 593 1113",
+		"OnClickPuzzles", "PackageScene")]
+	public void TutorialJoinsPiecesAndEndsWithThreeStars(string screen, string moves, string button, string next)
+	{
+		string data = GameHost.NewDataFolder();
+		string[] parts = Run(data, "wait 1; mouse down 500 900; wait 5; screen; " + moves + "; wait 6; screen; click PlayScene " + button + "; wait 2; screen", screen);
+		Assert.Contains("overlays: TutorialOverlay", parts[1]);
+		Assert.Equal(9, Pieces(parts[1]).Length);
+		Assert.Contains("[Sound] play block", parts[1]);
+		Assert.Contains("/PG0/P1_", parts[2]);                           // P1 joined P0's group
+		Assert.DoesNotContain("TutorialOverlay", parts[2]);
+		Assert.Contains("analytics: endStageEvent(True", parts[2]);
+		Assert.Equal(6, Regex.Matches(parts[3], @"PlayScene/star\d sprite").Count);   // three slots and three stars
+		Assert.Contains("scene: " + next, parts[4]);
+		Assert.Contains("\"isFinishTutorial\":true", Prefs(data)["Options"]);
+	}
+
+	[Fact]
+	public void PlayJoinsSnapsFiltersPausesAndScoresTheResult()
+	{
+		string data = GameHost.NewDataFolder();
+		string[] parts = Run(data, TutorialPhone + "click ChoosePlayScene OnClickStar1; click ChoosePlayScene OnClickStartPlay; wait 5; screen; "
+			+ "d 344 505 1235 815; d 1626 69 1537 663; screen; d 444 447 881 661; screen; "
+			+ "click LeftSideMenuOverlay OnClickEdgePiece; screen; click LeftSideMenuOverlay OnClickEdgePiece; "
+			+ "click LeftSideMenuOverlay OnClickHintPreview; screen; click LeftSideMenuOverlay OnClickHintPreview; "
+			+ "wait 300; click LeftSideMenuOverlay OnClickPause; screen; wait 10; click LeftSideMenuOverlay OnClickPause; screen; "
+			+ "d 1518 663 580 912; d 390 501 1131 912; d 1626 231 1332 912; d 1518 447 580 661; d 286 555 1081 661; d 128 177 1282 661; d 1788 771 580 411; "
+			+ "d 70 663 831 411; d 1680 609 1081 411; d 1235 865 1282 411; d 286 393 580 160; d 394 717 831 160; d 232 231 1081 160; d 394 177 1332 160; "
+			+ "wait 8; screen; click RatePopup OnClickRate; click PlayScene OnClickNext; wait 1; screen");
+		// 4x4 board, every piece on screen, touching sides interlock
+		string[] start = Pieces(parts[1]);
+		Assert.Equal(16, start.Length);
+		var pattern = new Dictionary<int, string>();
+		foreach (string line in start) {
+			Match m = Regex.Match(line, @"/P(\d+)_(\w{4})/cache .*@\((-?\d+),(-?\d+)\)");
+			pattern[int.Parse(m.Groups[1].Value)] = m.Groups[2].Value;
+			Assert.InRange(int.Parse(m.Groups[3].Value), 0, 1920);
+			Assert.InRange(int.Parse(m.Groups[4].Value), 0, 1080);
+		}
+		AssertInterlock(pattern, 4);
+		// the join, then the snap saves layout, rate and resume key
+		Assert.Contains("/PG0/P1_", parts[2]);
+		Assert.Contains("/P5_" + pattern[5] + "/cache texture Rendered by cooker 2048x2048 @(835,665)", parts[3]);
+		// edge pieces only: the loose inner pieces 6, 9, 10 hide; placed 5 stays
+		Assert.DoesNotContain("/P6_", parts[4]);
+		Assert.Contains("/P5_", parts[4]);
+		Assert.Contains("hintPreview texture", parts[5]);
+		Assert.DoesNotContain("hintPreview texture", parts[6]);
+		// paused: the board hides and the time stops; resumed: back
+		Assert.Empty(Pieces(parts[6]));
+		Assert.Contains("timer text \"05:", parts[6]);
+		Assert.Equal(16, Pieces(parts[7]).Length);
+		Assert.Contains("timer text \"05:", parts[7]);
+		// the last piece ends the puzzle: one star on a phone 4x4, the rate popup after five minutes
+		Assert.Contains("popups: RatePopup", parts[8]);
+		Assert.Equal(4, Regex.Matches(parts[8], @"PlayScene/star\d sprite").Count);
+		Assert.Contains("store: page opened", parts[8]);
+		Assert.Contains("scene: ChoosePlayScene", parts[9]);
+		Dictionary<string, string> prefs = Prefs(data);
+		Assert.Contains("\"starCount\":1", prefs["Level_49_0"]);
+		Assert.Contains("\"isRating\":true", prefs["Options"]);
+		Assert.Equal("", prefs["PlayingPuzzleKey"]);
+		Assert.False(prefs.ContainsKey("49_0_Save"));
+	}
+
+	static void AssertInterlock(Dictionary<int, string> p, int n)
+	{
+		for (int i = 0; i < n * n; i++) {
+			int r = i / n, c = i % n;
+			Assert.Equal(r == 0, p[i][0] == 'P');
+			Assert.Equal(c == n - 1, p[i][1] == 'P');
+			Assert.Equal(r == n - 1, p[i][2] == 'P');
+			Assert.Equal(c == 0, p[i][3] == 'P');
+			if (c < n - 1) Assert.Equal("FM", new string(new[] { p[i][1], p[i + 1][3] }.OrderBy(x => x).ToArray()));
+			if (r < n - 1) Assert.Equal("FM", new string(new[] { p[i][2], p[i + n][0] }.OrderBy(x => x).ToArray()));
+		}
+	}
+
+	[Fact]
+	public void ResumeRestoresTheBoardAtLaunchAndFromContinue()
+	{
+		string data = GameHost.NewDataFolder();
+		string[] first = Run(data, TutorialPhone + "click ChoosePlayScene OnClickStar1; click ChoosePlayScene OnClickRotate; click ChoosePlayScene OnClickStartPlay; wait 6; "
+			+ "screen; click RotateInfoPopup OnClickOK; d 290 775 1235 815; d 236 613 960 540; d 1231 811 831 661; wait 1; screen");
+		Assert.Contains("popups: RotateInfoPopup", first[1]);
+		string[] left = Pieces(first[2]);
+		Assert.Equal(16, left.Length);
+
+		string[] again = Run(data, "wait 6; screen; d 831 661 300 300; screen; click PlayScene OnClickRetry; wait 1; click ChoosePlayScene OnClickStartPlay; screen; "
+			+ "click ContinuePopup OnClickContinue; wait 6; screen; click PlayScene OnClickRetry; wait 1; click ChoosePlayScene OnClickStartPlay; click ContinuePopup OnClickStartNew; wait 6; screen");
+		Assert.Contains("scene: PlayScene", again[1]);
+		Assert.Equal(left, Pieces(again[1]));                          // groups where they were
+		Assert.Equal(left, Pieces(again[2]));                          // the placed piece stays fixed
+		Assert.Contains("popups: ContinuePopup", again[3]);
+		Assert.Equal(left, Pieces(again[4]));
+		Assert.NotEqual(left, Pieces(again[5]));                        // a new board
+	}
+
+	[Fact]
+	public void PieceEdgesOfEveryShapeInterlockAndMeshesAreValid()
+	{
+		PieceFactory.SetPixelSizeInWorld(0.02f);
+		for (int shape = 0; shape < 4; shape++) {
+			PathHolder.currentPathIdx = shape;
+			Mesh upper = PieceFactory.Create("PPMP", 4.625f).piece;  // tab on its bottom side
+			Mesh lower = PieceFactory.Create("FPPP", 4.625f).piece;  // blank on its top side
+			var tab = upper.vertices.Where(v => v.y < -0.5001f).Select(v => new Vector2(v.x, v.y + 1f)).ToList();
+			var blank = lower.vertices.Where(v => v.y < 0.4999f && v.y > 0f && Math.Abs(v.x) < 0.49f).Select(v => new Vector2(v.x, v.y)).ToList();
+			Assert.NotEmpty(tab);
+			Assert.Equal(tab.Count, blank.Count);
+			foreach (Vector2 t in tab)
+				Assert.Contains(blank, b => (b - t).magnitude < 1e-4f);
+			foreach (Mesh m in new[] { upper, lower, PieceFactory.Create("MFMF", 4.625f).piece }) {
+				Vector3[] v = m.vertices;
+				Assert.Equal((v.Length - 2) * 3, m.triangles.Length);
+				float area = 0f, polygon = 0f;
+				for (int i = 0; i < m.triangles.Length; i += 3) {
+					Vector3 a = v[m.triangles[i]], b = v[m.triangles[i + 1]], c = v[m.triangles[i + 2]];
+					float cross = (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x);
+					Assert.True(cross < 0f, "every triangle winds clockwise");
+					area -= cross / 2f;
+				}
+				for (int i = 0; i < v.Length; i++)
+					polygon -= (v[i].x * v[(i + 1) % v.Length].y - v[(i + 1) % v.Length].x * v[i].y) / 2f;
+				Assert.Equal(polygon, area, 3);
+			}
+		}
+	}
+
+	[Fact]
+	public void SaveRoundTripsPatternsTurnsAndGroups()
+	{
+		string letters = "PMF";
+		for (int k = 0; k < 81; k++) {
+			string pattern = "" + letters[k / 27] + letters[k / 9 % 3] + letters[k / 3 % 3] + letters[k % 3];
+			short packed = (short)(k / 27 * 1000 + k / 9 % 3 * 100 + k / 3 % 3 * 10 + k % 3);
+			Assert.Equal(pattern, SaveInstantData.PatternShortToString(packed));
+		}
+		Assert.Equal(new[] { 0, 90, 180, 270 }, Enumerable.Range(0, 4).Select(b => SaveInstantData.EulerZByteToInt((byte)b)));
+		var save = new Data.InstantSave { pieceNum = 4, isRotate = true, pieceShape = 2, putPieceIndices = new short[] { 5 }, putPiecePatterns = new short[] { 1221 },
+			pieceGroupInfo = new[] { new Data.PieceGroupInfo { posX = -12345, posY = 678, eulerZ = 3, connectedIndices = new short[] { 0, 1 }, patterns = new short[] { 21, 1202 } } } };
+		var stream = new MemoryStream();
+		save.SaveTo(new BinaryWriter(stream));
+		Data.InstantSave back = SaveInstantData.DeserializeGame(Convert.ToBase64String(stream.ToArray()));
+		Assert.Equal((4, true, 2), (back.pieceNum, back.isRotate, back.pieceShape));
+		Assert.Equal(save.putPieceIndices, back.putPieceIndices);
+		Assert.Equal(save.putPiecePatterns, back.putPiecePatterns);
+		Data.PieceGroupInfo g = back.pieceGroupInfo.Single();
+		Assert.Equal((-12.345f, 0.678f, 270), (SaveInstantData.ShortToFloat(g.posX), SaveInstantData.ShortToFloat(g.posY), SaveInstantData.EulerZByteToInt(g.eulerZ)));
+		Assert.Equal(new short[] { 0, 1 }, g.connectedIndices);
+		Assert.Equal(new short[] { 21, 1202 }, g.patterns);
+	}
+
+	[Fact]
+	public void JoinDirectionFollowsTheGroupsTurn()
+	{
+		var ctrl = (PuzzleCtrl)RuntimeHelpers.GetUninitializedObject(typeof(PuzzleCtrl));
+		MethodInfo direction = typeof(PuzzleCtrl).GetMethod("GetDirection", BindingFlags.Instance | BindingFlags.NonPublic);
+		var vectors = new Dictionary<string, Vector2> { { "up", new Vector2(0, 1) }, { "right", new Vector2(1, 0) }, { "down", new Vector2(0, -1) }, { "left", new Vector2(-1, 0) } };
+		foreach (var d in vectors)
+			foreach (int euler in new[] { 0, 90, 180, 270 }) {
+				Vector3 turned = PriveLio.Vector3Ext.RotateZ(new Vector3(d.Value.x, d.Value.y, 0f), euler);
+				Vector2 expected = vectors[(string)direction.Invoke(ctrl, new object[] { d.Key, euler })];
+				Assert.True((new Vector2(turned.x, turned.y) - expected).magnitude < 1e-4f, d.Key + " turned " + euler);
+			}
+	}
+}

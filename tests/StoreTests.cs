@@ -1,0 +1,259 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using PriveLio;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Store, purchases, downloaded pictures and the wallet (J10, J11, J14, J15).</summary>
+[Collection("engine in process")]
+public class StoreTests
+{
+	static readonly string[] Landscape = { "--screen", "1920x1080", "--dpi", "420" };
+	const string ToPackages = "click IntroScene OnClickPlay; wait 1; ";
+	// Tiles of a new player's package list: 52 free packs, then the store tile (#53); the daily pack is #52.
+	const string StoreTile = "click PackageHandler(Clone)#53 OnClickSelf; wait 1; ";
+	const string DailyTile = "click PackageHandler(Clone)#52 OnClickSelf; wait 1; ";
+	static readonly int Day = DateTime.Now.Day;
+
+	/// <summary>A data folder past the first launch (the tutorial), so the next launch opens the intro's Play.</summary>
+	static string Played()
+	{
+		string data = GameHost.NewDataFolder();
+		GameHost.Run("wait 1", "--data", data);
+		return data;
+	}
+
+	static string Run(string commands, string data, params string[] more)
+	{
+		return GameHost.Run(commands, new[] { "--data", data, "--seed", "1" }.Concat(Landscape).Concat(more).ToArray());
+	}
+
+	/// <summary>What each `screen` showed, in order.</summary>
+	static string[] Screens(string output)
+	{
+		return output.Split("scene: ").Skip(1).ToArray();
+	}
+
+	/// <summary>The player's own wallet, as the game keeps it in this data folder, gains these items (in this process).</summary>
+	static void Own(string data, params string[] ids)
+	{
+		EngineHost.Start(data, null, 1920, 1080, 420, 1, null);
+		Platform.Init();
+		foreach (string id in ids)
+			Wallet.Instance.Gain(id, 1, "test");
+		Wallet.Instance.Save();
+	}
+
+	/// <summary>A picture server folder: each bundle a zip holding one tiny PNG named for its asset.</summary>
+	static string Server(params string[] bundleAndAsset)
+	{
+		string dir = Path.Combine(GameHost.NewDataFolder(), "jigsawpuzzleparty");
+		Directory.CreateDirectory(dir);
+		byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+		for (int i = 0; i < bundleAndAsset.Length; i += 2) {
+			using (ZipArchive zip = ZipFile.Open(Path.Combine(dir, bundleAndAsset[i] + "_android.unity3d"), ZipArchiveMode.Create))
+			using (Stream s = zip.CreateEntry(bundleAndAsset[i + 1] + ".png").Open())
+				s.Write(png, 0, png.Length);
+		}
+		return Path.GetDirectoryName(dir);
+	}
+
+	static float ScreenY(string screen, string what)
+	{
+		Match m = Regex.Match(screen, Regex.Escape(what) + @" @\(-?\d+,(-?\d+)\)");
+		Assert.True(m.Success, what);
+		return float.Parse(m.Groups[1].Value);
+	}
+
+	[Fact]
+	public void StorePagesPromotedPacksListsPaidOnesAndOpensTheBuyScene()
+	{
+		string[] s = Screens(Run(ToPackages + StoreTile + "screen; "
+			+ "mouse down 960 540; mouse drag 800 540; mouse drag 600 540; mouse up 600 540; screen; "
+			+ "mouse down 960 200; mouse drag 960 300; mouse drag 960 600; mouse up 960 600; screen; "
+			+ "click MorePackageWidgetHandler(Clone)#4 OnClickSelf; wait 1; screen", Played()));
+		Assert.StartsWith("StoreScene", s[0]);
+		Assert.Contains("Recommend/packageName text \"Premium Edition\"", s[0]);
+		Assert.Matches("\"Gardens\"(.*\n){1,3}.*label sprite sale", s[0]);
+		Assert.Matches("\"Oceans\"(.*\n){1,3}.*label sprite new", s[0]);
+		Assert.Contains("\"Lighthouses\"", s[0]);
+		Assert.DoesNotContain("\"Kittens\"", s[0]);
+		Assert.Contains("Recommend/packageName text \"Castles\"", s[1]);
+		Assert.True(ScreenY(s[2], "packageName text \"Leaves\"") > ScreenY(s[1], "packageName text \"Leaves\""));
+		Assert.Contains("Recommend/packageName text \"Castles\"", s[2]);
+		Assert.StartsWith("BuyPackageScene", s[3]);
+		Assert.Contains("titleText text \"Gardens\"", s[3]);
+	}
+
+	[Fact]
+	public void BuyShowsTitlePreviewsAndPriceAndAnUnpaidAnswerChangesNothing()
+	{
+		string server = Server("premium_0_preview", "0_preview", "premium_1_preview", "1_preview");
+		string output = Run(ToPackages + StoreTile + "click Recommend OnClickSelf; wait 1; screen; "
+			+ "click BuyPackageScene OnBuy; wait 1; screen; escape; wait 1; screen", Played(), "--server", server);
+		string[] s = Screens(output);
+		Assert.StartsWith("BuyPackageScene", s[0]);
+		Assert.Contains("titleText text \"Premium Edition\"", s[0]);
+		Assert.Contains("priceUp text \"Buy for\n$4.99\"", s[0]);
+		Assert.Contains("BuyPackageScene/description sprite", s[0]);
+		Assert.Contains("preview texture AdFree", s[0]);
+		Assert.Contains("preview texture Camera", s[0]);
+		Assert.Contains("preview texture 1_preview", s[0]);
+		Assert.Contains("store: buy premiumedition not paid", output);
+		Assert.StartsWith("BuyPackageScene", s[1]);
+		Assert.Contains("popups: \n", s[1]);
+		Assert.Contains("Recommend/packageName text \"Premium Edition\"", s[2]);
+	}
+
+	[Fact]
+	public void APaidPurchaseOwnsThePackAndPremiumStopsAdsAndOpensTheOwnPhotoPack()
+	{
+		string data = Played();
+		HostRunner host = new HostRunner(new[] { "--data", data }.Concat(Landscape).ToArray());
+		foreach (string line in (ToPackages + "click PackageScene OnClickStore; wait 1; click Recommend OnClickSelf").Split("; "))
+			host.Run(line);
+		StoreService.PayForTests = true;
+		try { host.Run("click BuyPackageScene OnBuy"); }
+		finally { StoreService.PayForTests = false; }
+		Data.Package premium = DataContainer<Data.Root>.Data.packages[0];
+		Assert.Equal(1, Wallet.GetItemCount("premiumedition"));
+		Assert.False(premium.record.isLock);
+		Assert.False(string.IsNullOrEmpty(premium.record.boughtDate));
+		Assert.Contains(EngineHost.AllObjects(), o => o.name == "Loading" && !o.activeSelf);   // blocked, then let go
+		Assert.Contains("FinishPurchasePopup", Scene.OpenPopupNames());
+		host.Run("click FinishPurchasePopup OnClickOK");
+		Assert.Equal("PackageScene", Scene.CurrentSceneName());
+
+		string output = Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen; escape; wait 1; "
+			+ "click PackageScene OnClickCamera; wait 1; screen", data);
+		string[] s = Screens(output);
+		Assert.DoesNotContain("ads started", output);
+		Assert.Contains("packageName text \"Premium Edition\"", s[0]);
+		Assert.StartsWith("StoreScene", s[1]);
+		Assert.DoesNotContain("Premium Edition", s[1]);
+		Assert.StartsWith("ChoosePlayScene", s[2]);
+		Assert.Contains("btnTextUp text \"Play\"", s[2]);
+	}
+
+	[Fact]
+	public void DownloadedPicturesAreKeptOnDiskAndOfflineShowsTheIconAndError()
+	{
+		string server = Server("daily_" + Day + "_preview", Day + "_preview", "daily_" + Day, Day.ToString());
+		string data = Played();
+		string online = Run(ToPackages + DailyTile + "screen; pause", data, "--server", server);
+		Assert.Contains("ChoosePlayScene/photo texture " + Day + " ", online);
+		Assert.Matches(@"analytics: logEvent\(ABundle.Statics, 2, \d+, ", online);
+		Assert.True(File.Exists(Path.Combine(data, "daily_" + Day + "_android.unity3d")));
+
+		string s = Run(ToPackages + "screen; " + DailyTile + "screen", data);
+		Assert.Contains("preview texture " + Day + "_preview", s);
+		Assert.Contains("ChoosePlayScene/photo texture " + Day + " ", s);
+		Assert.DoesNotContain("error on daily", s);
+
+		string offline = Run(ToPackages + DailyTile + "click ChoosePlayScene OnClickStartPlay; wait 1; screen", Played());
+		Assert.Contains("ChoosePlayScene/wifi sprite", offline);
+		Assert.Contains("popups: ErrorPopup", offline);
+	}
+
+	[Fact]
+	public void TheWalletSavesToPlayerPrefsAndTheCloudAndTheGameLoadsIt()
+	{
+		string data = Played();
+		Own(data, "pack_castles");
+		Wallet.GainGameMoney(30, "test");
+		Wallet.Instance.Save();
+		Wallet.Instance.SaveToPlaytomic();
+		Assert.Equal(30, PlayerPrefs.GetInt("wallet_balance"));
+		Assert.Equal(30, PlaytomicCloud.IntForKey("wallet_balance"));
+		WalletInstance fromCloud = new WalletInstance(Context.UncleBill);
+		Wallet.Instance = fromCloud;
+		fromCloud.LoadFromPlaytomic();
+		Assert.Equal(1, fromCloud.GetItemCount("pack_castles"));
+
+		string[] s = Screens(Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen", data));
+		Assert.Contains("packageName text \"Castles\"", s[0]);
+		Assert.DoesNotContain("Castles", s[1]);
+	}
+
+	[Theory]
+	[InlineData("pack_castles pack_gardens")]
+	[InlineData("premiumedition pack_castles pack_oceans pack_gardens pack_mountains pack_cities pack_trains pack_lighthouses pack_leaves")]
+	public void OwnedPacksLeaveTheStoreAndJoinThePackageList(string owned)
+	{
+		string data = Played();
+		string[] ids = owned.Split(' ');
+		Own(data, ids);
+		string[] s = Screens(Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen", data));
+		foreach (Data.Package p in DataContainer<Data.Root>.Data.packages.Where(p => p.iap != null)) {
+			bool own = ids.Contains(p.iap);
+			Assert.Equal(own, s[0].Contains("\"" + p.display + "\""));
+			Assert.Equal(!own, s[1].Contains("\"" + p.display + "\""));
+		}
+		bool all = ids.Length == 9;
+		Assert.Equal(all, s[1].Contains("StoreScene/soldOut sprite"));
+		Assert.Equal(all, s[1].Contains("StoreScene/title sprite"));
+		Assert.Equal(!all, s[1].Contains("StoreScene/pager/Recommend"));
+	}
+
+	[Fact]
+	public void WalletRulesForInfiniteClampedAndUnknownItems()
+	{
+		Own(GameHost.NewDataFolder());
+		WalletInstance w = Wallet.Instance;
+		ShopItem unlimited = new ShopItem { id = "u", rewards = new[] { new ShopItem.Package { itemId = "hint", count = -1 } } };
+		ShopItem three = new ShopItem { id = "t", rewards = new[] { new ShopItem.Package { itemId = "hint", count = 3 } } };
+		ShopItem coins = new ShopItem { id = "c", rewards = new[] { new ShopItem.Package { itemId = "coin", count = 50 } } };
+
+		Assert.False(w.Use("nothing", 1, "test"));           // unknown item
+		w.Gain(three, "test");
+		Assert.True(w.Use("hint", 5, "test"));               // more than held: clamped at 0
+		Assert.Equal(0, w.GetItemCount("hint"));
+		Assert.False(w.Use("hint", 1, "test"));              // none left
+		w.Gain(unlimited, "test");
+		w.Gain(three, "test");                               // an infinite item keeps its count
+		Assert.True(w.Use("hint", 1, "test"));
+		Assert.Equal(-1, w.GetItemCount("hint"));
+		w.Refund(three);
+		Assert.Equal(-1, w.GetItemCount("hint"));
+		w.Gain("key", 2, "test");
+		w.Refund(new ShopItem { id = "k", rewards = new[] { new ShopItem.Package { itemId = "key", count = 5 } } });
+		Assert.Equal(0, w.GetItemCount("key"));              // refund clamps items at 0
+		w.Gain(coins, "test");
+		w.GainGameMoney(-20, "test");
+		Assert.Equal(30, w.balance);
+		w.Refund(coins);
+		Assert.Equal(0, w.balance);                          // and the balance at 0
+
+		PlayerPrefs.SetString("wallet_inventory", "[\"gone\", 4, \"pack_oceans\", 1]");
+		WalletInstance loaded = new WalletInstance(Context.UncleBill);
+		loaded.Load();
+		Assert.Equal(0, loaded.GetItemCount("gone"));        // unknown saved ids are skipped
+		Assert.Equal(1, loaded.GetItemCount("pack_oceans"));
+	}
+
+	[Fact]
+	public void TheCacheDownloadsOnceThenReadsTheDisk()
+	{
+		string server = Server("t_1", "1");
+		string data = GameHost.NewDataFolder();
+		EngineHost.Start(data, server, 1920, 1080, 420, 1, null);
+		AssetBundleManager.ReportSampleData();
+		string file = Path.Combine(server, "jigsawpuzzleparty", "t_1_android.unity3d");
+		for (int i = 0; i < 2; i++) {
+			for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_1"); e.MoveNext();) { }
+			AssetBundle bundle = AssetBundleManager.getAssetBundle("t_1");
+			Assert.NotNull(bundle.Load("1") as Texture2D);
+			Assert.True(File.Exists(Path.Combine(data, "t_1_android.unity3d")));
+			AssetBundleManager.Unload("t_1", false);
+			File.Delete(file);                               // the second round has only the disk
+		}
+		for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_2"); e.MoveNext();) { }
+		Assert.Null(AssetBundleManager.getAssetBundle("t_2"));
+		AssetBundleManager.ReportSampleData();
+		Assert.Matches(@"logEvent\(ABundle.Statics, 1, 2, ", DWATTHelper.Events.Last());
+	}
+}
