@@ -39,7 +39,7 @@ public class ContinuePopupHandler : MonoBehaviour, IHandlerBase, IPopupWnd {
 		DataContainer<Root>.Data.currentLevel.record.playTime = 0;
 		DataContainer<Root>.Data.currentLevel.SaveContext();
 		
-		if( DataContainer<Root>.Data.currentPackage.num == 0 )
+		if( DataContainer<Root>.Data.currentPackage.num == DataContainer<Root>.Data.packages[DataContainer<Root>.Data.packages.Length - 2].num )
 		{
 			DataContainer<Root>.Data.currentLevel.record.progressImageNum = System.DateTime.Now.Day;
 			DataContainer<Root>.Data.currentLevel.SaveContext();
