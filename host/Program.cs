@@ -14,7 +14,7 @@ public class HostRunner
 	public HostRunner(string[] args)
 	{
 		string data = "data", server = null, photo = null;
-		int width = 1080, height = 1920, seed = 1;
+		int width = 1920, height = 1080, seed = 1;
 		float dpi = 420f;
 		for (int i = 0; i + 1 < args.Length; i += 2) {
 			string value = args[i + 1];

@@ -10,7 +10,7 @@ using Xunit;
 
 public class PlayTests
 {
-	const string Tablet = "--screen 1536x2048 --dpi 264";
+	const string Tablet = "--screen 2048x1536 --dpi 264";
 	// Solves the tutorial on the phone by placing every piece (seed 1), then goes on to ChoosePlay.
 	const string TutorialPhone = "wait 1; mouse down 500 900; wait 5; d 1654 366 704 872; d 1736 96 958 872; d 342 528 1292 872; d 1574 234 624 568; d 206 150 1038 538; d 1790 258 1292 538; d 72 204 624 204; d 1520 420 958 204; d 1574 96 1292 204; wait 5; click PlayScene OnClickNext; wait 1; ";
 

@@ -26,9 +26,8 @@ namespace UnityEngine
 			ServerPath = serverPath;
 			PhotoPath = photoPath;
 			if (!string.IsNullOrEmpty(dataPath)) Directory.CreateDirectory(dataPath);
-			// The game runs in landscape (its player setting): the longer side of the device is the width.
-			Screen.width = Math.Max(screenWidth, screenHeight);
-			Screen.height = Math.Min(screenWidth, screenHeight);
+			Screen.width = screenWidth;
+			Screen.height = screenHeight;
 			Screen.dpi = dpi;
 			Random.Seed(seed);
 			Time.Reset();
