@@ -125,6 +125,11 @@ public class HostRunner
 			Console.WriteLine("no active object " + w[1]);
 			return true;
 		}
+		Collider collider = target.GetComponent<Collider>();
+		if (collider != null && !collider.enabled) {
+			Console.WriteLine("not clickable: " + w[1]);
+			return true;
+		}
 		foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>()) {
 			MethodInfo method = behaviour.GetType().GetMethod(w[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			if (method == null)

@@ -244,14 +244,14 @@ public class StoreTests
 		AssetBundleManager.ReportSampleData();
 		string file = Path.Combine(server, "jigsawpuzzleparty", "t_1_android.unity3d");
 		for (int i = 0; i < 2; i++) {
-			for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_1"); e.MoveNext();) { }
+			for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_1"); e.MoveNext();) EngineHost.Frame();
 			AssetBundle bundle = AssetBundleManager.getAssetBundle("t_1");
 			Assert.NotNull(bundle.Load("1") as Texture2D);
 			Assert.True(File.Exists(Path.Combine(data, "t_1_android.unity3d")));
 			AssetBundleManager.Unload("t_1", false);
 			File.Delete(file);                               // the second round has only the disk
 		}
-		for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_2"); e.MoveNext();) { }
+		for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_2"); e.MoveNext();) EngineHost.Frame();
 		Assert.Null(AssetBundleManager.getAssetBundle("t_2"));
 		AssetBundleManager.ReportSampleData();
 		Assert.Matches(@"logEvent\(ABundle.Statics, 1, 2, ", DWATTHelper.Events.Last());

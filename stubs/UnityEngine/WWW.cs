@@ -14,8 +14,9 @@ namespace UnityEngine
 		string err;
 		Texture2D tex;
 		AssetBundle bundle;
+		readonly int startFrame = Time.frameCount;
 
-		// The read happens at once, so isDone is true from the start.
+		// The read happens at once; the download counts as done from the next frame on.
 		public WWW(string url)
 		{
 			address = url;
@@ -37,8 +38,7 @@ namespace UnityEngine
 		}
 
 		public string url { get { return address; } }
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
+		public bool isDone { get { return Time.frameCount > startFrame; } }
 		public string error { get { return err; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
 		public string text { get { return data == null ? "" : System.Text.Encoding.UTF8.GetString(data); } }
