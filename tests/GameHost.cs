@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 
 /// <summary>Runs the start (host/) as its own process, as the README does, on a script of commands.</summary>
 static class GameHost
@@ -10,6 +11,13 @@ static class GameHost
 		string dir = Path.Combine(Path.GetTempPath(), "puzzle-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
+	}
+
+	/// <summary>Launches the start inside the test's own process, its game data read anew as in a new process.</summary>
+	public static HostRunner InProcess(params string[] settings)
+	{
+		typeof(DataContainer<Data.Root>).GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		return new HostRunner(settings);
 	}
 
 	/// <summary>Launches the game with these settings, feeds it the commands and returns all it printed.</summary>

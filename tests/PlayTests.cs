@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
+[Collection("engine in process")]
 public class PlayTests
 {
 	const string Tablet = "--screen 2048x1536 --dpi 264";
@@ -146,35 +147,159 @@ public class PlayTests
 		Assert.NotEqual(left, Pieces(again[5]));                        // a new board
 	}
 
-	[Fact]
-	public void PieceEdgesOfEveryShapeInterlockAndMeshesAreValid()
+	// A player past the tutorial (its flag set in the PlayerPrefs of a first launch), these level records fully starred,
+	// the game run in this process on this screen, at ChoosePlay of this Kittens level (an internal picture).
+	static HostRunner InProcess(string screen, int level, params (int pack, int levels)[] starred)
 	{
-		PieceFactory.SetPixelSizeInWorld(0.02f);
-		for (int shape = 0; shape < 4; shape++) {
-			PathHolder.currentPathIdx = shape;
-			Mesh upper = PieceFactory.Create("PPMP", 4.625f).piece;  // tab on its bottom side
-			Mesh lower = PieceFactory.Create("FPPP", 4.625f).piece;  // blank on its top side
-			var tab = upper.vertices.Where(v => v.y < -0.5001f).Select(v => new Vector2(v.x, v.y + 1f)).ToList();
-			var blank = lower.vertices.Where(v => v.y < 0.4999f && v.y > 0f && Math.Abs(v.x) < 0.49f).Select(v => new Vector2(v.x, v.y)).ToList();
-			Assert.NotEmpty(tab);
-			Assert.Equal(tab.Count, blank.Count);
-			foreach (Vector2 t in tab)
-				Assert.Contains(blank, b => (b - t).magnitude < 1e-4f);
-			foreach (Mesh m in new[] { upper, lower, PieceFactory.Create("MFMF", 4.625f).piece }) {
-				Vector3[] v = m.vertices;
-				Assert.Equal((v.Length - 2) * 3, m.triangles.Length);
-				float area = 0f, polygon = 0f;
-				for (int i = 0; i < m.triangles.Length; i += 3) {
-					Vector3 a = v[m.triangles[i]], b = v[m.triangles[i + 1]], c = v[m.triangles[i + 2]];
-					float cross = (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x);
-					Assert.True(cross < 0f, "every triangle winds clockwise");
-					area -= cross / 2f;
-				}
-				for (int i = 0; i < v.Length; i++)
-					polygon -= (v[i].x * v[(i + 1) % v.Length].y - v[(i + 1) % v.Length].x * v[i].y) / 2f;
-				Assert.Equal(polygon, area, 3);
-			}
+		string data = GameHost.NewDataFolder(), path = Path.Combine(data, "PlayerPrefs.json");
+		GameHost.Run("wait 1", "--data", data);
+		var prefs = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path));
+		var s = prefs["strings"];
+		s["Options"] = s["Options"].GetValue<string>().Replace("\"isFinishTutorial\":false", "\"isFinishTutorial\":true");
+		foreach (var p in starred)
+			for (int l = 0; l < p.levels; l++)
+				s["Level_" + p.pack + "_" + l] = "{\"pieceNum\":4,\"isRotate\":false,\"pieceShape\":0,\"playTime\":0,\"progressImageNum\":0,\"starCount\":3,\"completeRate\":0}";
+		File.WriteAllText(path, prefs.ToJsonString());
+		var host = GameHost.InProcess(("--data " + data + " --screen " + screen + " --seed 1").Split(' '));
+		Do(host, "click IntroScene OnClickPlay; wait 1; click PackageHandler(Clone)#1 OnClickSelf; wait 1; click LevelWidgetHandler(Clone)#" + level + " OnClickSelf; wait 1");
+		Assert.Equal("ChoosePlayScene", Scene.CurrentSceneName());
+		return host;
+	}
+
+	static void Do(HostRunner host, string script)
+	{
+		foreach (string line in script.Split("; "))
+			Assert.True(host.Run(line), line);
+	}
+
+	static List<PieceGroupHandler> Groups()
+	{
+		return EngineHost.AllObjects().Where(o => o.activeInHierarchy).Select(o => o.GetComponent<PieceGroupHandler>()).Where(g => g != null).ToList();
+	}
+
+	static void AssertLooseGroupsOnScreen(string what)
+	{
+		foreach (PieceGroupHandler g in Groups().Where(g => !g.IsCorrect)) {
+			Vector3 p = Scene.SceneCamera.WorldToScreenPoint(g.transform.position);
+			Assert.True(p.x > 0 && p.x < Screen.width && p.y > 0 && p.y < Screen.height, what + " " + g.name + " at " + p);
 		}
+	}
+
+	[Theory]
+	[InlineData("1920x1080 --dpi 420", 0)]
+	[InlineData("1920x1080 --dpi 420", 1)]
+	[InlineData("1920x1080 --dpi 420", 2)]
+	[InlineData("1920x1080 --dpi 420", 3)]
+	[InlineData("2048x1536 --dpi 264", 0)]
+	public void EveryBoardSizeAndShapeInterlocksWithValidMeshesAndScattersOnScreen(string screen, int shape)
+	{
+		HostRunner host = InProcess(screen, 1);
+		var checkedMeshes = new HashSet<Mesh>();
+		var checkedPairs = new HashSet<(Mesh, Mesh, bool)>();
+		DataContainer<Data.Root>.Data.options.record.pieceShape = shape;
+		for (int i = 0; i < 10; i++) {
+			Do(host, "scroll fieldHeightSlider " + (i / 9f).ToString(System.Globalization.CultureInfo.InvariantCulture)
+				+ "; click ChoosePlayScene OnClickStartPlay; wait 3.6");
+			int n = PuzzleCtrl.boardSize;
+			Assert.Equal(new[] { 2, 3, 4, 5, 6, 8, 10, 13, 16, 20 }[i], n);
+			Assert.Equal(shape, PathHolder.currentPathIdx);
+			AssertLooseGroupsOnScreen(n + " random");
+			var mesh = new Dictionary<int, Mesh>();
+			var pattern = new Dictionary<int, string>();
+			foreach (GameObject o in EngineHost.AllObjects().Where(o => o.activeInHierarchy)) {
+				Match m = Regex.Match(o.name, @"^P(\d+)_(\w{4})$");
+				if (!m.Success) continue;
+				pattern[int.Parse(m.Groups[1].Value)] = m.Groups[2].Value;
+				mesh[int.Parse(m.Groups[1].Value)] = o.GetComponent<MeshFilter>().sharedMesh;
+			}
+			Assert.Equal(n * n, pattern.Count);
+			AssertInterlock(pattern, n);
+			for (int k = 0; k < n * n; k++) {
+				if (checkedMeshes.Add(mesh[k])) AssertMesh(mesh[k]);
+				if (k % n < n - 1 && checkedPairs.Add((mesh[k], mesh[k + 1], true))) AssertTabFits(mesh[k], mesh[k + 1], new Vector2(1, 0));
+				if (k / n < n - 1 && checkedPairs.Add((mesh[k], mesh[k + n], false))) AssertTabFits(mesh[k], mesh[k + n], new Vector2(0, -1));
+			}
+			DataContainer<Data.Root>.Data.options.record.isOrganizedScatter = true;
+			Do(host, "click LeftSideMenuOverlay OnClickScatter; wait 1.1");
+			DataContainer<Data.Root>.Data.options.record.isOrganizedScatter = false;
+			AssertLooseGroupsOnScreen(n + " organized");
+			Do(host, "click PlayScene OnClickRetry; frames 2");
+		}
+	}
+
+	// Solves the board by touch: front groups first (the higher index), each turned upright by taps, then dragged onto its place.
+	static void Solve(HostRunner host)
+	{
+		FieldInfo place = typeof(PieceGroupHandler).GetField("putPos", BindingFlags.Instance | BindingFlags.NonPublic);
+		Func<Vector3, string> at = p => (int)p.x + " " + (int)p.y;
+		foreach (PieceGroupHandler g in Groups().OrderByDescending(g => g.Index).ToList()) {
+			if (g.IsCorrect) continue;
+			string from = at(Scene.SceneCamera.WorldToScreenPoint(g.transform.position));
+			for (int turns = g.EulerZ / 90; turns > 0; turns--)
+				Do(host, "touch 0 began " + from + "; touch 0 ended " + from + "; wait 0.25");
+			Vector3 to = Scene.SceneCamera.WorldToScreenPoint(g.transform.parent.TransformPoint((Vector3)place.GetValue(g)));
+			Do(host, Expand("d " + from + " " + at(to)));
+		}
+	}
+
+	[Fact]
+	public void TabletStarsUnlockBonusPacksAndRateAndRotatePopupsShowOnce()
+	{
+		// Kittens' third level; Kittens' other two, Autumn and Puppies (free) and Castles (paid) fully starred.
+		HostRunner host = InProcess("2048x1536 --dpi 264", 3, (1, 2), (2, 10), (4, 6), (3, 12));
+		Data.Package[] packs = DataContainer<Data.Root>.Data.packages;
+		Assert.True(packs[58].record.isLock && packs[59].record.isLock);
+		var seen = new List<string>();
+		PlayerPrefs.SetFloat("StartTime", Time.realtimeSinceStartup - 300f);   // five minutes of play by the result
+		foreach (string choice in new[] { "scroll fieldHeightSlider 0.5556", "click ChoosePlayScene OnClickStar2", "click ChoosePlayScene OnClickStar3" }) {
+			Do(host, choice + "; click ChoosePlayScene OnClickStartPlay; wait 5");
+			seen.Add(PuzzleCtrl.boardSize + (DataContainer<Data.Root>.Data.currentLevel.record.isRotate ? "R" : "") + string.Join("", Scene.OpenPopupNames()));
+			host.Run("click RotateInfoPopup OnClickOK");
+			Solve(host);
+			Do(host, "wait 6");
+			seen.Add(DataContainer<Data.Root>.Data.currentLevel.record.starCount + " stars" + (packs[58].record.isLock ? "" : " 58") + (packs[59].record.isLock ? "" : " 59")
+				+ string.Join("", Scene.OpenPopupNames().Select(p => " " + p)));
+			Do(host, "click RatePopup OnClickLater; wait 1");
+			Assert.Empty(Scene.OpenPopupNames());
+			Do(host, "click PlayScene OnClickRetry; wait 1");
+		}
+		Do(host, "click ChoosePlayScene OnClickStartPlay; wait 5");   // the same rotated board again: no rotate info
+		seen.Add(PuzzleCtrl.boardSize + "R" + string.Join("", Scene.OpenPopupNames()));
+		// 8 a side is one star on a tablet; the paid pack's stars unlock 59 at once, the third free pack full unlocks 58
+		Assert.Equal(new[] { "8", "1 stars 59 RatePopup", "10", "2 stars 59", "10RRotateInfoPopup", "3 stars 58 59", "10R" }, seen);
+		Assert.Contains("\"starCount\":3", PlayerPrefs.GetString("Level_1_2"));
+		Assert.Contains("\"isLock\":false", PlayerPrefs.GetString("Package_58"));
+		Assert.False(DataContainer<Data.Root>.Data.options.record.isRating);   // Later left rating open
+	}
+
+	// The tab that juts out of one piece past their shared side (one unit along "toward") lies on the other's blank.
+	static void AssertTabFits(Mesh a, Mesh b, Vector2 toward)
+	{
+		Func<Mesh, float, Vector2[]> beyond = (m, sign) => m.vertices.Select(v => new Vector2(v.x, v.y))
+			.Where(v => sign * (v.x * toward.x + v.y * toward.y) > 0.51f).Select(v => v - sign * toward).ToArray();
+		Vector2[] ofA = beyond(a, 1f), ofB = beyond(b, -1f);
+		Assert.True(ofA.Length == 0 ^ ofB.Length == 0, "one tab on the shared side");
+		Vector3[] blank = ofA.Length > 0 ? b.vertices : a.vertices;
+		foreach (Vector2 t in ofA.Concat(ofB))
+			Assert.Contains(blank, v => (new Vector2(v.x, v.y) - t).magnitude < 1e-4f);
+	}
+
+	// A valid piece mesh: its outline fanned into clockwise triangles that cover exactly the outline's area.
+	static void AssertMesh(Mesh m)
+	{
+		Vector3[] v = m.vertices;
+		int[] tri = m.triangles;
+		Assert.Equal((v.Length - 2) * 3, tri.Length);
+		float area = 0f, polygon = 0f;
+		for (int i = 0; i < tri.Length; i += 3) {
+			Vector3 a = v[tri[i]], b = v[tri[i + 1]], c = v[tri[i + 2]];
+			float cross = (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x);
+			Assert.True(cross < 1e-6f, "every triangle winds clockwise (or is a rounding sliver)");
+			area -= cross / 2f;
+		}
+		for (int i = 0; i < v.Length; i++)
+			polygon -= (v[i].x * v[(i + 1) % v.Length].y - v[(i + 1) % v.Length].x * v[i].y) / 2f;
+		Assert.Equal(polygon, area, 3);
 	}
 
 	[Fact]

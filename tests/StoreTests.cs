@@ -113,7 +113,7 @@ public class StoreTests
 	public void APaidPurchaseOwnsThePackAndPremiumStopsAdsAndOpensTheOwnPhotoPack()
 	{
 		string data = Played();
-		HostRunner host = new HostRunner(new[] { "--data", data }.Concat(Landscape).ToArray());
+		HostRunner host = GameHost.InProcess(new[] { "--data", data }.Concat(Landscape).ToArray());
 		foreach (string line in (ToPackages + "click PackageScene OnClickStore; wait 1; click Recommend OnClickSelf").Split("; "))
 			host.Run(line);
 		StoreService.PayForTests = true;

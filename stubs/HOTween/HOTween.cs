@@ -17,16 +17,8 @@ namespace Holoville.HOTween
 	public enum EaseType
 	{
 		Linear,
-		EaseInSine, EaseOutSine, EaseInOutSine,
-		EaseInQuad, EaseOutQuad, EaseInOutQuad,
-		EaseInCubic, EaseOutCubic, EaseInOutCubic,
-		EaseInQuart, EaseOutQuart, EaseInOutQuart,
-		EaseInQuint, EaseOutQuint, EaseInOutQuint,
-		EaseInExpo, EaseOutExpo, EaseInOutExpo,
-		EaseInCirc, EaseOutCirc, EaseInOutCirc,
-		EaseInElastic, EaseOutElastic, EaseInOutElastic,
-		EaseInBack, EaseOutBack, EaseInOutBack,
-		EaseInBounce, EaseOutBounce, EaseInOutBounce
+		EaseOutQuad,
+		EaseInBack, EaseOutBack
 	}
 
 	public static class TweenDelegate
@@ -50,7 +42,6 @@ namespace Holoville.HOTween
 		internal float delay;
 		internal TweenDelegate.TweenCallback onComplete;
 		internal int intId = -1;
-		internal string id = "";
 
 		public TweenParms Prop(string propName, object endValue) { return Prop(propName, endValue, false); }
 
@@ -75,17 +66,14 @@ namespace Holoville.HOTween
 
 		public TweenParms OnComplete(TweenDelegate.TweenCallback callback) { onComplete = callback; return this; }
 		public TweenParms IntId(int value) { intId = value; return this; }
-		public TweenParms Id(string value) { id = value; return this; }
 	}
 
 	public class SequenceParms
 	{
 		internal TweenDelegate.TweenCallback onComplete;
 		internal string id = "";
-		internal int intId = -1;
 
 		public SequenceParms Id(string value) { id = value; return this; }
-		public SequenceParms IntId(int value) { intId = value; return this; }
 		public SequenceParms OnComplete(TweenDelegate.TweenCallback callback) { onComplete = callback; return this; }
 	}
 
@@ -93,7 +81,6 @@ namespace Holoville.HOTween
 	public abstract class TweenComponent
 	{
 		internal float position;                 // seconds played, delay included
-		internal bool inSequence;                // run by a Sequence rather than by HOTween
 		internal TweenDelegate.TweenCallback onComplete;
 		bool _complete;
 		bool _killed;
@@ -101,10 +88,6 @@ namespace Holoville.HOTween
 
 		public string id = "";
 		public int intId = -1;
-
-		public bool isComplete { get { return _complete; } }
-		public bool destroyed { get { return _killed; } }
-		public bool isPaused { get { return _paused; } }
 
 		// Seconds from start to end, delay included.
 		public abstract float fullDuration { get; }
@@ -198,14 +181,10 @@ namespace Holoville.HOTween
 			_ease = p.easeType;
 			_overshoot = p.overshoot;
 			onComplete = p.onComplete;
-			id = p.id;
 			intId = p.intId;
 			foreach (TweenParms.PropSpec spec in p.props)
 				AddProp(spec);
 		}
-
-		public object target { get { return _target; } }
-		public float duration { get { return _duration; } }
 
 		public override float fullDuration
 		{
@@ -344,13 +323,10 @@ namespace Holoville.HOTween
 		readonly List<Item> _items = new List<Item>();
 		float _length;
 
-		public Sequence() : this(new SequenceParms()) { }
-
 		public Sequence(SequenceParms p)
 		{
 			onComplete = p.onComplete;
 			id = p.id;
-			intId = p.intId;
 			Pause();
 			HOTween.Add(this);
 		}
@@ -364,7 +340,6 @@ namespace Holoville.HOTween
 			if (tween == null)
 				return _length;
 			HOTween.Remove(tween);
-			tween.inSequence = true;
 			tween.Play();
 			_items.Add(new Item { at = time, tween = tween });
 			_length = Mathf.Max(_length, time + tween.fullDuration);
@@ -410,11 +385,6 @@ namespace Holoville.HOTween
 		public static Tweener To(object target, float duration, string propName, object endValue)
 		{
 			return To(target, duration, new TweenParms().Prop(propName, endValue));
-		}
-
-		public static Tweener To(object target, float duration, string propName, object endValue, bool isRelative)
-		{
-			return To(target, duration, new TweenParms().Prop(propName, endValue, isRelative));
 		}
 
 		// Starts at once; the target's values move on each frame.
@@ -498,77 +468,16 @@ namespace Holoville.HOTween
 	// The easing curves: t from 0 to 1 in, eased 0 to 1 out.
 	static class EaseCurve
 	{
-		const float HalfPi = (float)(Math.PI / 2);
-
 		public static float Evaluate(EaseType ease, float t, float s)
 		{
 			switch (ease)
 			{
 				case EaseType.Linear: return t;
-				case EaseType.EaseInSine: return 1f - (float)Math.Cos(t * HalfPi);
-				case EaseType.EaseOutSine: return (float)Math.Sin(t * HalfPi);
-				case EaseType.EaseInOutSine: return -0.5f * ((float)Math.Cos(Math.PI * t) - 1f);
-				case EaseType.EaseInQuad: return t * t;
 				case EaseType.EaseOutQuad: return -t * (t - 2f);
-				case EaseType.EaseInOutQuad: return InOut(t, 2);
-				case EaseType.EaseInCubic: return t * t * t;
-				case EaseType.EaseOutCubic: return 1f - Pow(1f - t, 3);
-				case EaseType.EaseInOutCubic: return InOut(t, 3);
-				case EaseType.EaseInQuart: return Pow(t, 4);
-				case EaseType.EaseOutQuart: return 1f - Pow(1f - t, 4);
-				case EaseType.EaseInOutQuart: return InOut(t, 4);
-				case EaseType.EaseInQuint: return Pow(t, 5);
-				case EaseType.EaseOutQuint: return 1f - Pow(1f - t, 5);
-				case EaseType.EaseInOutQuint: return InOut(t, 5);
-				case EaseType.EaseInExpo: return t <= 0f ? 0f : (float)Math.Pow(2, 10 * (t - 1));
-				case EaseType.EaseOutExpo: return t >= 1f ? 1f : 1f - (float)Math.Pow(2, -10 * t);
-				case EaseType.EaseInOutExpo:
-					if (t <= 0f || t >= 1f) return t <= 0f ? 0f : 1f;
-					return t < 0.5f ? 0.5f * (float)Math.Pow(2, 20 * t - 10) : 1f - 0.5f * (float)Math.Pow(2, -20 * t + 10);
-				case EaseType.EaseInCirc: return 1f - (float)Math.Sqrt(1f - t * t);
-				case EaseType.EaseOutCirc: return (float)Math.Sqrt(1f - (t - 1f) * (t - 1f));
-				case EaseType.EaseInOutCirc:
-					return t < 0.5f ? 0.5f * (1f - (float)Math.Sqrt(1f - 4f * t * t)) : 0.5f * ((float)Math.Sqrt(1f - (2f * t - 2f) * (2f * t - 2f)) + 1f);
-				case EaseType.EaseInElastic: return 1f - OutElastic(1f - t);
-				case EaseType.EaseOutElastic: return OutElastic(t);
-				case EaseType.EaseInOutElastic: return t < 0.5f ? 0.5f * (1f - OutElastic(1f - 2f * t)) : 0.5f * (1f + OutElastic(2f * t - 1f));
 				case EaseType.EaseInBack: return t * t * ((s + 1f) * t - s);
 				case EaseType.EaseOutBack: { float u = t - 1f; return u * u * ((s + 1f) * u + s) + 1f; }
-				case EaseType.EaseInOutBack:
-					{
-						float k = s * 1.525f;
-						float u = t * 2f;
-						if (u < 1f) return 0.5f * (u * u * ((k + 1f) * u - k));
-						u -= 2f;
-						return 0.5f * (u * u * ((k + 1f) * u + k) + 2f);
-					}
-				case EaseType.EaseInBounce: return 1f - OutBounce(1f - t);
-				case EaseType.EaseOutBounce: return OutBounce(t);
-				case EaseType.EaseInOutBounce: return t < 0.5f ? 0.5f * (1f - OutBounce(1f - 2f * t)) : 0.5f * (1f + OutBounce(2f * t - 1f));
 			}
 			return t;
-		}
-
-		static float Pow(float t, int n) { return (float)Math.Pow(t, n); }
-
-		static float InOut(float t, int n)
-		{
-			return t < 0.5f ? 0.5f * Pow(2f * t, n) : 1f - 0.5f * Pow(2f - 2f * t, n);
-		}
-
-		static float OutElastic(float t)
-		{
-			if (t <= 0f || t >= 1f) return t <= 0f ? 0f : 1f;
-			return (float)(Math.Pow(2, -10 * t) * Math.Sin((t - 0.075) * (2 * Math.PI) / 0.3) + 1);
-		}
-
-		static float OutBounce(float t)
-		{
-			if (t < 1f / 2.75f) return 7.5625f * t * t;
-			if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
-			if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
-			t -= 2.625f / 2.75f;
-			return 7.5625f * t * t + 0.984375f;
 		}
 	}
 }

@@ -5,11 +5,8 @@ namespace PriveLio
 {
 	public class BADManager
 	{
-		public bool IsStarted;
-
 		public void StartAdManager()
 		{
-			IsStarted = true;
 			Debug.Log("ads started");
 		}
 	}

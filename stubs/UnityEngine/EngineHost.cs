@@ -15,7 +15,6 @@ namespace UnityEngine
 		public const float FrameTime = 1f / 30f;
 		public static bool QuitRequested;
 		public static event Action OnFrame;
-		public static event Action<string> OnLog;
 
 		// Resets the whole world and applies the settings.
 		public static void Start(string dataPath, string serverPath, int screenWidth, int screenHeight, float dpi, int seed, string photoPath)
@@ -43,8 +42,7 @@ namespace UnityEngine
 		internal static void RaiseFrame() { var f = OnFrame; if (f != null) f(); }
 		internal static void Log(string line)
 		{
-			var h = OnLog;
-			if (h != null) h(line); else Console.WriteLine(line);
+			Console.WriteLine(line);
 		}
 	}
 
@@ -56,12 +54,8 @@ namespace UnityEngine
 		internal static void Advance(float dt) { t += dt; frames++; }
 		public static float time { get { return t; } }
 		public static float realtimeSinceStartup { get { return t; } }
-		public static float timeSinceLevelLoad { get { return t; } }
 		public static float deltaTime { get { return EngineHost.FrameTime; } }
-		public static float unscaledDeltaTime { get { return EngineHost.FrameTime; } }
-		public static float fixedDeltaTime { get { return EngineHost.FrameTime; } }
 		public static int frameCount { get { return frames; } }
-		public static float timeScale = 1f;
 	}
 
 	public static class Screen
@@ -69,22 +63,13 @@ namespace UnityEngine
 		public static int width { get; internal set; } = 640;
 		public static int height { get; internal set; } = 960;
 		public static float dpi { get; internal set; } = 320f;
-		public static bool fullScreen = true;
-		public static int sleepTimeout;
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android }
 
 	public static class Application
 	{
 		public static string persistentDataPath { get { return EngineHost.DataPath; } }
-		public static string dataPath { get { return EngineHost.ResourcesPath; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static int targetFrameRate = 30;
 		public static void Quit() { EngineHost.QuitRequested = true; }
-		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 		// Builds the scene's root object at once (see Loader).
 		public static void LoadLevelAdditive(string name) { Loader.LoadScene(name); }
 	}
@@ -92,15 +77,7 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { EngineHost.Log(message == null ? "Null" : message.ToString()); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { EngineHost.Log("[Warning] " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { EngineHost.Log("[Error] " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogException(Exception e) { LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
-		public static void DrawLine(Vector3 a, Vector3 b) { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawRay(Vector3 a, Vector3 d) { }
-		public static bool isDebugBuild { get { return true; } }
 	}
 }

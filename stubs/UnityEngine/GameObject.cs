@@ -1,7 +1,6 @@
 // Stands in for the Unity engine's GameObject: components, activation, SendMessage by name, Find.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -9,7 +8,6 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal Type prefabType;      // set by the loader on a prefab it built
-		internal bool isPrefab;        // prefabs are outside the world (not found, not updated)
 		bool selfActive = true;
 		Transform tr;
 
@@ -25,13 +23,8 @@ namespace UnityEngine
 			components.Add(tr);
 			Runtime.Objects.Add(this);
 		}
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (var t in components) AddComponent(t);
-		}
 
 		public Transform transform { get { return tr; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return selfActive; } }
 		public bool activeInHierarchy
 		{
@@ -42,7 +35,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		// OnEnable/OnDisable (and Awake on first activation) run down the hierarchy.
 		public void SetActive(bool value)
@@ -55,9 +47,6 @@ namespace UnityEngine
 		}
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
 		public Component GetComponent(Type type)
 		{
@@ -66,12 +55,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
-		public Component GetComponent(string type)
-		{
-			foreach (var c in components)
-				if (!c.destroyed && c.GetType().Name == type) return c;
-			return null;
-		}
 		public Component[] GetComponents(Type type)
 		{
 			var list = new List<Component>();
@@ -80,12 +63,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 		public T[] GetComponents<T>() where T : Component { return Array.ConvertAll(GetComponents(typeof(T)), c => (T)c); }
-		public Component GetComponentInChildren(Type type)
-		{
-			var all = GetComponentsInChildren(type, false);
-			return all.Length > 0 ? all[0] : null;
-		}
-		public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
 			var list = new List<Component>();
@@ -106,18 +83,12 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string typeName)
-		{
-			var t = Runtime.FindType(typeName);
-			if (t == null) { Debug.LogError("AddComponent: no component type " + typeName); return null; }
-			return AddComponent(t);
-		}
 		// Required components come first; Awake and OnEnable run at once when the object is active.
 		public Component AddComponent(Type type)
 		{
 			if (type == typeof(Transform)) return tr;
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+				foreach (var req in new[] { rc.m_Type0 })
 					if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
@@ -129,7 +100,6 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		// Every behaviour's method of that name, private ones too; a receiver without parameters
 		// takes a message sent with an argument. Inactive objects get nothing.
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -152,11 +122,6 @@ namespace UnityEngine
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver! (" + name + ")");
 		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			foreach (var child in tr.children.ToArray()) child.gameObject.BroadcastMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
 
 		// Active objects only; a name with '/' is a path from a root object.
 		public static GameObject Find(string name)
@@ -176,20 +141,6 @@ namespace UnityEngine
 			foreach (var go in Runtime.Objects)
 				if (!go.destroyed && go.name == name && go.activeInHierarchy) return go;
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (var go in Runtime.Objects)
-				if (!go.destroyed && go.tag == tag && go.activeInHierarchy) return go;
-			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			var list = new List<GameObject>();
-			foreach (var go in Runtime.Objects)
-				if (!go.destroyed && go.tag == tag && go.activeInHierarchy) list.Add(go);
-			return list.ToArray();
 		}
 	}
 }

@@ -115,7 +115,6 @@ namespace UnityEngine
 				while (stack.Count > 0)
 				{
 					var g = stack.Pop();
-					g.isPrefab = true;
 					Runtime.Objects.Remove(g);
 					foreach (var c in g.transform.children) stack.Push(c.gameObject);
 				}

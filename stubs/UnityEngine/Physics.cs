@@ -8,8 +8,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		internal virtual bool Hit(Ray ray, out float distance, out Vector3 point) { distance = 0; point = Vector3.zero; return false; }
 	}
 
@@ -18,20 +16,6 @@ namespace UnityEngine
 	{
 		public Vector3 center = Vector3.zero;
 		public Vector3 size = Vector3.one;
-
-		public override Bounds bounds
-		{
-			get
-			{
-				var b = new Bounds(transform.TransformPoint(center), Vector3.zero);
-				for (int i = 0; i < 8; i++)
-				{
-					var c = center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-					b.Encapsulate(transform.TransformPoint(c));
-				}
-				return b;
-			}
-		}
 
 		// Slab test in local space; the ray parameter is the same in both spaces for a unit world direction.
 		internal override bool Hit(Ray ray, out float distance, out Vector3 point)
@@ -66,17 +50,9 @@ namespace UnityEngine
 	{
 		public Collider collider { get; internal set; }
 		public float distance { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public Vector3 normal { get; internal set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.GetComponent<Rigidbody>(); } }
 	}
 
-	public sealed class Rigidbody : Component
-	{
-		public bool isKinematic;
-		public bool useGravity = true;
-	}
 
 	public static class Physics
 	{
@@ -98,20 +74,11 @@ namespace UnityEngine
 					if (col == null || col.destroyed || !col.enabled) continue;
 					float d; Vector3 p;
 					if (col.Hit(ray, out d, out p) && d <= distance)
-						hits.Add(new RaycastHit { collider = col, distance = d, point = p, normal = -ray.direction });
+						hits.Add(new RaycastHit { collider = col, distance = d });
 				}
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits.ToArray();
 		}
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance) { return RaycastAll(new Ray(origin, direction), distance); }
-		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity); }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance)
-		{
-			var all = RaycastAll(ray, distance);
-			hit = all.Length > 0 ? all[0] : new RaycastHit();
-			return all.Length > 0;
-		}
-		public static bool Raycast(Ray ray, float distance) { RaycastHit h; return Raycast(ray, out h, distance); }
 	}
 }

@@ -15,14 +15,11 @@ namespace UnityEngine
 		public TextAsset() { data = new byte[0]; }
 		internal TextAsset(byte[] bytes) { data = bytes; }
 		public string text { get { return Encoding.UTF8.GetString(data); } }
-		public byte[] bytes { get { return data; } }
 		public override string ToString() { return text; }
 	}
 
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 	}
 
 	public static class Resources
@@ -35,7 +32,6 @@ namespace UnityEngine
 		internal static void ClearCache() { cache.Clear(); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		// The same object again until it is unloaded; null when missing or not of the type asked.
 		public static Object Load(string path, Type type)
 		{

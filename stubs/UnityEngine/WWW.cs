@@ -37,11 +37,9 @@ namespace UnityEngine
 			catch (Exception e) { err = e.Message; }
 		}
 
-		public string url { get { return address; } }
 		public bool isDone { get { return Time.frameCount > startFrame; } }
 		public string error { get { return err; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
-		public string text { get { return data == null ? "" : System.Text.Encoding.UTF8.GetString(data); } }
 		public Texture2D texture
 		{
 			get
@@ -54,7 +52,6 @@ namespace UnityEngine
 				return tex;
 			}
 		}
-		public void LoadImageIntoTexture(Texture2D t) { if (data != null) t.LoadImage(data); }
 		public AssetBundle assetBundle
 		{
 			get
@@ -96,7 +93,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool Contains(string name) { return entries.ContainsKey(name); }
 		public Object Load(string name) { return Load(name, typeof(Object)); }
 		public Object Load(string name, Type type)
 		{
@@ -108,7 +104,6 @@ namespace UnityEngine
 			else o = new TextAsset(d) { name = name };
 			return type.IsInstanceOfType(o) ? o : null;
 		}
-		public T Load<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
 		public void Unload(bool unloadAllLoadedObjects) { unloaded = true; entries.Clear(); }
 	}
 }

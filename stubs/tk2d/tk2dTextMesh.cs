@@ -10,9 +10,4 @@ public class tk2dTextMesh : MonoBehaviour
 		get { return _text; }
 		set { _text = value ?? ""; }
 	}
-
-	// Applies pending changes to the mesh; here the text is already current.
-	public void Commit()
-	{
-	}
 }

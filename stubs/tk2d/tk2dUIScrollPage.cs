@@ -21,11 +21,6 @@ public class tk2dUIScrollPage : MonoBehaviour
 		}
 	}
 
-	public int CurrentPage
-	{
-		get { return _currentPage; }
-	}
-
 	// The page object handed to the receiver: the pager's first child (null when it has none).
 	public GameObject page
 	{
