@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
 
@@ -13,66 +12,8 @@ namespace PriveLio
 
 		public static UncleBillContext Load()
 		{
-			UncleBillContext context = new UncleBillContext();
 			TextAsset asset = Resources.Load("Data/shop") as TextAsset;
-			if (asset == null)
-			{
-				Debug.LogError("UncleBillContext: no Resources Data/shop");
-				return context;
-			}
-			using (JsonDocument doc = JsonDocument.Parse(asset.text))
-			{
-				JsonElement root = doc.RootElement;
-				List<ShopItem> shop = new List<ShopItem>();
-				JsonElement list;
-				if (root.TryGetProperty("shopItems", out list))
-				{
-					foreach (JsonElement e in list.EnumerateArray())
-					{
-						ShopItem item = new ShopItem();
-						item.id = Text(e, "id");
-						item.price = Text(e, "price");
-						List<ShopItem.Package> rewards = new List<ShopItem.Package>();
-						JsonElement rs;
-						if (e.TryGetProperty("rewards", out rs))
-						{
-							foreach (JsonElement r in rs.EnumerateArray())
-							{
-								ShopItem.Package reward = new ShopItem.Package();
-								reward.itemId = Text(r, "itemId");
-								JsonElement count;
-								reward.count = r.TryGetProperty("count", out count) ? count.GetInt32() : 1;
-								rewards.Add(reward);
-							}
-						}
-						item.rewards = rewards.ToArray();
-						shop.Add(item);
-					}
-				}
-				context.shopItems = shop.ToArray();
-
-				List<InventoryItem> inventory = new List<InventoryItem>();
-				if (root.TryGetProperty("inventoryItems", out list))
-				{
-					foreach (JsonElement e in list.EnumerateArray())
-					{
-						InventoryItem item = new InventoryItem(Text(e, "id"));
-						JsonElement flag;
-						item.consumable = e.TryGetProperty("consumable", out flag) && flag.ValueKind == JsonValueKind.True;
-						inventory.Add(item);
-					}
-				}
-				context.inventoryItems = inventory.ToArray();
-			}
-			return context;
-		}
-
-		static string Text(JsonElement e, string name)
-		{
-			JsonElement v;
-			if (!e.TryGetProperty(name, out v) || v.ValueKind == JsonValueKind.Null)
-				return null;
-			return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
+			return JsonSerializer.Deserialize<UncleBillContext>(asset.text, new JsonSerializerOptions { IncludeFields = true });
 		}
 
 		public ShopItem GetShopItemByID(string id)
