@@ -13,14 +13,7 @@ public static class CatmullRom
 	/// </summary>
 	public static void Interpolate(Vector2[] src, out Vector2[] dst, int samples)
 	{
-		if (samples < 1) samples = 1;
 		int n = src.Length;
-		if (n < 2)
-		{
-			dst = (Vector2[])src.Clone();
-			return;
-		}
-
 		dst = new Vector2[(n - 1) * samples + 1];
 		int k = 0;
 		for (int i = 0; i < n - 1; i++)

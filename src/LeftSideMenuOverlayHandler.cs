@@ -93,8 +93,7 @@ public class LeftSideMenuOverlayHandler : MonoBehaviour, IHandlerBase, IGameScen
 
 	public void InactiveRightSideMenu()
 	{
-		btnHidden = true;
-		Refresh();
+		HideBtn();
 	}
 
 	public void SetPauseBtn(bool on)
@@ -136,18 +135,14 @@ public class LeftSideMenuOverlayHandler : MonoBehaviour, IHandlerBase, IGameScen
 
 	public void OnClickHintPreview()
 	{
-		PuzzleCtrl ctrl = FindPuzzleCtrl();
-		if (ctrl == null) return;
 		PlayButtonSound();
-		ctrl.ShowHintPreview();
+		FindPuzzleCtrl().ShowHintPreview();
 	}
 
 	public void OnClickEdgePiece()
 	{
-		PuzzleCtrl ctrl = FindPuzzleCtrl();
-		if (ctrl == null) return;
 		PlayButtonSound();
-		ctrl.OnClickEdgePiece();
+		FindPuzzleCtrl().OnClickEdgePiece();
 	}
 
 	/// <summary>
@@ -157,7 +152,6 @@ public class LeftSideMenuOverlayHandler : MonoBehaviour, IHandlerBase, IGameScen
 	public void OnClickScatter()
 	{
 		PuzzleCtrl ctrl = FindPuzzleCtrl();
-		if (ctrl == null) return;
 		if (DataContainer<Data.Root>.Data.options.record.isOrganizedScatter)
 		{
 			if (BMTool.IsTablet())
@@ -193,9 +187,7 @@ public class LeftSideMenuOverlayHandler : MonoBehaviour, IHandlerBase, IGameScen
 
 	static void SetSprite(GameObject button, string spriteName)
 	{
-		tk2dSprite sprite = button.GetComponent<tk2dSprite>();
-		if (sprite != null)
-			sprite.SetSprite(spriteName);
+		button.GetComponent<tk2dSprite>().SetSprite(spriteName);
 	}
 
 	static PuzzleCtrl FindPuzzleCtrl()

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,11 +5,8 @@ using UnityEngine;
 // AudioSource components of this object.
 public class SoundManager : SingletonMonoBehaviour<SoundManager>
 {
-	const int MaxEffectSources = 8;
-
 	Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
-	List<AudioSource> effectSources = new List<AudioSource>();
-	int nextEffectSource;
+	AudioSource effectSource;
 	AudioSource musicSource;
 	string musicName;
 
@@ -20,6 +16,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 		Play(name, volume, 1f, false);
 	}
 
+	// pitch and loop are unused: every caller passes 1 and false.
 	public void Play(string name, float volume, float pitch, bool loop)
 	{
 		if (volume <= 0f)
@@ -27,21 +24,20 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 		AudioClip clip = GetClip(name);
 		if (clip == null)
 			return;
-		AudioSource source = GetEffectSource();
-		source.clip = clip;
-		source.volume = volume;
-		source.pitch = pitch;
-		source.loop = loop;
-		source.Play();
+		if (effectSource == null)
+			effectSource = gameObject.AddComponent<AudioSource>();
+		effectSource.clip = clip;
+		effectSource.volume = volume;
+		effectSource.Play();
 	}
 
-	// Starts the music track `name` (after `delay` seconds); the same track already playing goes on
-	// unless keepIfPlaying is false.
+	// Starts the music track `name`; the same track already playing goes on.
+	// delay and keepIfPlaying are unused: every caller passes 0 and true.
 	public void PlayBGM(string name, float volume = 1f, int delay = 0, bool loop = true, bool keepIfPlaying = true)
 	{
 		if (musicSource == null)
 			musicSource = gameObject.AddComponent<AudioSource>();
-		if (keepIfPlaying && musicName == name && musicSource.isPlaying)
+		if (musicName == name && musicSource.isPlaying)
 		{
 			musicSource.volume = volume;
 			return;
@@ -55,10 +51,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 		musicSource.clip = clip;
 		musicSource.volume = volume;
 		musicSource.loop = loop;
-		if (delay > 0)
-			StartCoroutine(PlayMusicLater(name, delay));
-		else
-			musicSource.Play();
+		musicSource.Play();
 	}
 
 	public void StopBGM()
@@ -66,13 +59,6 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 		musicName = null;
 		if (musicSource != null)
 			musicSource.Stop();
-	}
-
-	IEnumerator PlayMusicLater(string name, int delay)
-	{
-		yield return new WaitForSeconds(delay);
-		if (musicName == name)
-			musicSource.Play();
 	}
 
 	AudioClip GetClip(string name)
@@ -86,21 +72,5 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 			clips[name] = clip;
 		}
 		return clip;
-	}
-
-	// A source that is not playing, or a new one, or (at the limit) the oldest in turn.
-	AudioSource GetEffectSource()
-	{
-		foreach (AudioSource s in effectSources)
-			if (!s.isPlaying)
-				return s;
-		if (effectSources.Count < MaxEffectSources)
-		{
-			AudioSource s = gameObject.AddComponent<AudioSource>();
-			effectSources.Add(s);
-			return s;
-		}
-		nextEffectSource = (nextEffectSource + 1) % effectSources.Count;
-		return effectSources[nextEffectSource];
 	}
 }

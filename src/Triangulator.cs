@@ -28,14 +28,7 @@ public class Triangulator
 		if (n < 3) return result.ToArray();
 
 		// +1 for a counterclockwise polygon, -1 for a clockwise one: an ear turns the same way.
-		float area = 0f;
-		for (int i = 0; i < n; i++)
-		{
-			Vector2 a = points[i];
-			Vector2 b = points[(i + 1) % n];
-			area += a.x * b.y - b.x * a.y;
-		}
-		float turn = area >= 0f ? 1f : -1f;
+		float turn = PriveLio.BMTool.SignedArea(System.Array.ConvertAll(points, p => (Vector3)p)) >= 0f ? 1f : -1f;
 
 		var ring = new List<int>();
 		for (int i = 0; i < n; i++) ring.Add(i);

@@ -13,8 +13,6 @@ public class TutorialOverlayHandler : MonoBehaviour, IHandlerBase, IGameScene
 
 	const float closeTime = 0.3f;
 
-	Vector3 shownScale = Vector3.one;
-	bool scaleKnown;
 	bool closing;
 
 	#region IHandlerBase implementation
@@ -26,15 +24,9 @@ public class TutorialOverlayHandler : MonoBehaviour, IHandlerBase, IGameScene
 	#region IGameScene implementation
 	public void OnEnterScene(object param)
 	{
-		if (!scaleKnown)
-		{
-			scaleKnown = true;
-			shownScale = guide.transform.localScale;
-		}
 		closing = false;
 		HOTween.Kill(guide.transform);
 		guide.SetActive(true);
-		guide.transform.localScale = shownScale;
 	}
 
 	public void OnLeaveScene()

@@ -1,11 +1,6 @@
 // Stands in for the MiniJSON helper (PriveLio.MiniJSON) by handing on to System.Text.Json, and for
 // the MiniJSON namespace that only a `using` line names.
-using System;
 using System.Collections;
-using System.Globalization;
-using System.IO;
-using System.Text;
-using System.Text.Encodings.Web;
 using System.Text.Json;
 
 // Empty: StoreSceneHandler has `using MiniJSON;` and uses nothing from it (an empty namespace
@@ -21,12 +16,7 @@ namespace PriveLio
 		// Strings, bools, numbers, null, IDictionary (as objects) and IEnumerable (as arrays).
 		public static string jsonEncode(object json)
 		{
-			using (var stream = new MemoryStream())
-			{
-				using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-					Write(writer, json);
-				return Encoding.UTF8.GetString(stream.ToArray());
-			}
+			return JsonSerializer.Serialize(json);
 		}
 
 		// null when the text is not JSON.
@@ -49,47 +39,6 @@ namespace PriveLio
 		public static ArrayList arrayListFromJson(this string json)
 		{
 			return jsonDecode(json) as ArrayList;
-		}
-
-		static void Write(Utf8JsonWriter w, object value)
-		{
-			if (value == null) { w.WriteNullValue(); return; }
-			if (value is string) { w.WriteStringValue((string)value); return; }
-			if (value is char) { w.WriteStringValue(value.ToString()); return; }
-			if (value is bool) { w.WriteBooleanValue((bool)value); return; }
-			if (value is float) { w.WriteNumberValue((float)value); return; }
-			if (value is double) { w.WriteNumberValue((double)value); return; }
-			if (value is decimal) { w.WriteNumberValue((decimal)value); return; }
-			if (value is ulong) { w.WriteNumberValue((ulong)value); return; }
-			if (value is Enum) { w.WriteNumberValue(Convert.ToInt64(value, CultureInfo.InvariantCulture)); return; }
-			if (value is IConvertible && IsInteger(value)) { w.WriteNumberValue(Convert.ToInt64(value, CultureInfo.InvariantCulture)); return; }
-			var dict = value as IDictionary;
-			if (dict != null)
-			{
-				w.WriteStartObject();
-				foreach (DictionaryEntry e in dict)
-				{
-					w.WritePropertyName(Convert.ToString(e.Key, CultureInfo.InvariantCulture));
-					Write(w, e.Value);
-				}
-				w.WriteEndObject();
-				return;
-			}
-			var list = value as IEnumerable;
-			if (list != null)
-			{
-				w.WriteStartArray();
-				foreach (object item in list)
-					Write(w, item);
-				w.WriteEndArray();
-				return;
-			}
-			w.WriteStringValue(value.ToString());
-		}
-
-		static bool IsInteger(object v)
-		{
-			return v is int || v is long || v is short || v is byte || v is sbyte || v is uint || v is ushort;
 		}
 
 		static object Read(JsonElement e)

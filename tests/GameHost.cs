@@ -1,15 +1,41 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 
 /// <summary>Runs the start (host/) as its own process, as the README does, on a script of commands.</summary>
 static class GameHost
 {
+	public const string Png = "Resources/Texture/widgetBG.png";
+
 	public static string NewDataFolder()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "puzzle-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	/// <summary>Sets these PlayerPrefs strings (key, value, ...) in the data folder, the file made if there is none.</summary>
+	public static string SetPrefs(string data, params string[] keyValues)
+	{
+		string path = Path.Combine(data, "PlayerPrefs.json");
+		var prefs = System.Text.Json.Nodes.JsonNode.Parse(File.Exists(path) ? File.ReadAllText(path) : "{\"strings\":{}}");
+		for (int i = 0; i + 1 < keyValues.Length; i += 2)
+			prefs["strings"][keyValues[i]] = keyValues[i + 1];
+		File.WriteAllText(path, prefs.ToJsonString());
+		return data;
+	}
+
+	/// <summary>A picture server folder holding "bundle:asset" zips of one placeholder picture.</summary>
+	public static string Server(params string[] bundles)
+	{
+		string dir = NewDataFolder();
+		Directory.CreateDirectory(Path.Combine(dir, "jigsawpuzzleparty"));
+		foreach (string[] b in bundles.Select(b => b.Split(':')))
+			using (ZipArchive zip = ZipFile.Open(Path.Combine(dir, "jigsawpuzzleparty", b[0] + "_android.unity3d"), ZipArchiveMode.Create))
+				zip.CreateEntryFromFile(Path.Combine(AppContext.BaseDirectory, Png), b[1] + ".png");
 		return dir;
 	}
 

@@ -116,7 +116,7 @@ public class LaunchTests
 	public void NoAdsForAPremiumPlayer()
 	{
 		string data = GameHost.NewDataFolder();
-		File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"strings\":{\"wallet_inventory\":\"[\\\"premiumedition\\\",1]\"}}");
+		GameHost.SetPrefs(data, "wallet_inventory", "[\"premiumedition\",1]");
 		string output = Launch(data, "wait 1");
 		Assert.DoesNotContain("ads started", output);
 		Assert.Contains("[Sound] play bgm", output);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -11,7 +10,6 @@ public class ScreenTests
 	// The first launch plays the tutorial; Puzzles leads on to the package list.
 	const string Tutorial = "wait 1; mouse down 500 500; wait 3; click PlayScene OnClickPuzzles; wait 1";
 	const string ToPackages = "wait 1; click IntroScene OnClickPlay; frames 1";
-	const string Png = "Resources/Texture/widgetBG.png";
 	const string Move = "touch 0 began 1630 73; touch 0 moved 1000 500; touch 0 ended 1000 500";
 
 	static string Run(string commands, string data, params string[] more)
@@ -30,28 +28,7 @@ public class ScreenTests
 	{
 		string data = GameHost.NewDataFolder();
 		Run(Tutorial, data);
-		return SetPrefs(data, keyValues);
-	}
-
-	static string SetPrefs(string data, params string[] keyValues)
-	{
-		string path = Path.Combine(data, "PlayerPrefs.json");
-		var prefs = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path));
-		for (int i = 0; i + 1 < keyValues.Length; i += 2)
-			prefs["strings"][keyValues[i]] = keyValues[i + 1];
-		File.WriteAllText(path, prefs.ToJsonString());
-		return data;
-	}
-
-	// A picture server folder holding "bundle:asset" zips of one placeholder picture.
-	static string Server(params string[] bundles)
-	{
-		string dir = GameHost.NewDataFolder();
-		Directory.CreateDirectory(Path.Combine(dir, "jigsawpuzzleparty"));
-		foreach (string[] b in bundles.Select(b => b.Split(':')))
-			using (ZipArchive zip = ZipFile.Open(Path.Combine(dir, "jigsawpuzzleparty", b[0] + "_android.unity3d"), ZipArchiveMode.Create))
-				zip.CreateEntryFromFile(Path.Combine(AppContext.BaseDirectory, Png), b[1] + ".png");
-		return dir;
+		return GameHost.SetPrefs(data, keyValues);
 	}
 
 	// The output from the N-th `screen` on, its scene, its popups.
@@ -78,7 +55,7 @@ public class ScreenTests
 	public void PackageListShowsTilesAndOpensEachKind()
 	{
 		string day = DateTime.Now.Day.ToString();
-		string server = Server("autumn_p0:p0", "daily_" + day + "_preview:" + day + "_preview", "daily_" + day + ":" + day);
+		string server = GameHost.Server("autumn_p0:p0", "daily_" + day + "_preview:" + day + "_preview", "daily_" + day + ":" + day);
 		string data = Player("wallet_inventory", "[\"pack_castles\",1,\"pack_oceans\",1]",
 			"Package_3", "{\"boughtDate\":\"2026/01/02\",\"isPlayed\":true}",
 			"Package_8", "{\"boughtDate\":\"2026/03/04\"}");
@@ -126,7 +103,7 @@ public class ScreenTests
 	[Fact]
 	public void ChoosePlaySetsSizeStarsRotateAndPicture()
 	{
-		string server = Server("autumn_0:0");
+		string server = GameHost.Server("autumn_0:0");
 		string data = Player();
 		// Offline first: the second level has no bundle.
 		string o = Run(ToPackages + "; PH#2; LW#2; screen; CP OnClickStartPlay; screen; escape; screen; escape; LW#1; screen; "
@@ -151,7 +128,7 @@ public class ScreenTests
 	public void OwnPhotoNeedsPremiumAndAPhoto(string wallet, int cameraTile, string button, string onPlay)
 	{
 		string data = Player("wallet_inventory", wallet);
-		string photo = Path.Combine(AppContext.BaseDirectory, Png);
+		string photo = Path.Combine(AppContext.BaseDirectory, GameHost.Png);
 		// The camera tile is the last; the premium edition, once bought, has a tile.
 		string o = Run(ToPackages + "; PH#" + cameraTile + "; screen; CP OnClickStartPlay; screen; escape; "
 			+ "CP OnClickGallery; frames 2; CP OnClickStartPlay; wait 1; screen", data, "--photo", photo);
@@ -179,7 +156,7 @@ public class ScreenTests
 	{
 		string data = Player();
 		Run(PlayKittens(3), data);
-		SetPrefs(data, "PlayingPuzzleKey", "");
+		GameHost.SetPrefs(data, "PlayingPuzzleKey", "");
 		string o = Run(ToPackages + "; screen; PH#1; screen; IP OnClickEdit; screen; IP OnClickDone; screen; "
 			+ "IP OnClickEdit; IW#1 OnClickDelete; screen; DP OnClickNo; screen; "
 			+ "IW#1 OnClickDelete; DP OnClickYes; screen; IW#2 OnClickSelf; wait 4; screen", data);
@@ -242,7 +219,7 @@ public class ScreenTests
 	{
 		string data = Player();
 		Run(PlayKittens(1), data);
-		SetPrefs(data, "PlayingPuzzleKey", "");
+		GameHost.SetPrefs(data, "PlayingPuzzleKey", "");
 		string play = "; CP OnClickStartPlay; screen; ";
 		string o = Run("wait 1; escape; screen; escape; screen; escape; click ExitPopup OnClickNo; screen; "
 			+ "SM OnClickCommingSoon; screen; escape; SM OnClickCommingSoon; click CommingSoonPopup OnClickOK; screen; "
@@ -260,11 +237,11 @@ public class ScreenTests
 	public void StartingTheDailyPuzzleAnewTakesTodaysPicture()
 	{
 		int day = DateTime.Now.Day, earlier = day == 1 ? 2 : day - 1;
-		string server = Server("daily_" + day + ":" + day);
+		string server = GameHost.Server("daily_" + day + ":" + day);
 		string data = Player();
 		// The daily pack is the 52nd tile, the 53rd after the in-progress tile.
 		Run(ToPackages + "; PH#52; CP OnClickStartPlay; wait 4; " + Move, data, "--server", server);
-		SetPrefs(data, "PlayingPuzzleKey", "", "Level_60_0", "{\"pieceNum\":4,\"progressImageNum\":" + earlier + "}"); // an earlier day's save
+		GameHost.SetPrefs(data, "PlayingPuzzleKey", "", "Level_60_0", "{\"pieceNum\":4,\"progressImageNum\":" + earlier + "}"); // an earlier day's save
 		string o = Run(ToPackages + "; PH#53; CP OnClickStartPlay; CO OnClickStartNew; wait 4; screen", data, "--server", server);
 		Assert.DoesNotContain("daily_" + earlier, o);
 		Assert.True(Has(Screen(o, 1), "preview texture " + day));

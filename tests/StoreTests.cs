@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PriveLio;
@@ -48,20 +47,6 @@ public class StoreTests
 		Wallet.Instance.Save();
 	}
 
-	/// <summary>A picture server folder: each bundle a zip holding one tiny PNG named for its asset.</summary>
-	static string Server(params string[] bundleAndAsset)
-	{
-		string dir = Path.Combine(GameHost.NewDataFolder(), "jigsawpuzzleparty");
-		Directory.CreateDirectory(dir);
-		byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
-		for (int i = 0; i < bundleAndAsset.Length; i += 2) {
-			using (ZipArchive zip = ZipFile.Open(Path.Combine(dir, bundleAndAsset[i] + "_android.unity3d"), ZipArchiveMode.Create))
-			using (Stream s = zip.CreateEntry(bundleAndAsset[i + 1] + ".png").Open())
-				s.Write(png, 0, png.Length);
-		}
-		return Path.GetDirectoryName(dir);
-	}
-
 	static float ScreenY(string screen, string what)
 	{
 		Match m = Regex.Match(screen, Regex.Escape(what) + @" @\(-?\d+,(-?\d+)\)");
@@ -92,7 +77,7 @@ public class StoreTests
 	[Fact]
 	public void BuyShowsTitlePreviewsAndPriceAndAnUnpaidAnswerChangesNothing()
 	{
-		string server = Server("premium_0_preview", "0_preview", "premium_1_preview", "1_preview");
+		string server = GameHost.Server("premium_0_preview:0_preview", "premium_1_preview:1_preview");
 		string output = Run(ToPackages + StoreTile + "click Recommend OnClickSelf; wait 1; screen; "
 			+ "click BuyPackageScene OnBuy; wait 1; screen; escape; wait 1; screen", Played(), "--server", server);
 		string[] s = Screens(output);
@@ -142,7 +127,7 @@ public class StoreTests
 	[Fact]
 	public void DownloadedPicturesAreKeptOnDiskAndOfflineShowsTheIconAndError()
 	{
-		string server = Server("daily_" + Day + "_preview", Day + "_preview", "daily_" + Day, Day.ToString());
+		string server = GameHost.Server("daily_" + Day + "_preview:" + Day + "_preview", "daily_" + Day + ":" + Day);
 		string data = Played();
 		string online = Run(ToPackages + DailyTile + "screen; pause", data, "--server", server);
 		Assert.Contains("ChoosePlayScene/photo texture " + Day + " ", online);
@@ -186,7 +171,7 @@ public class StoreTests
 	{
 		string data = Played();
 		string[] ids = owned.Split(' ');
-		Own(data, ids);
+		GameHost.SetPrefs(data, "wallet_inventory", "[" + string.Join(",", ids.Select(id => "\"" + id + "\",1")) + "]");
 		string[] s = Screens(Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen", data));
 		foreach (Data.Package p in DataContainer<Data.Root>.Data.packages.Where(p => p.iap != null)) {
 			bool own = ids.Contains(p.iap);
@@ -238,7 +223,7 @@ public class StoreTests
 	[Fact]
 	public void TheCacheDownloadsOnceThenReadsTheDisk()
 	{
-		string server = Server("t_1", "1");
+		string server = GameHost.Server("t_1:1");
 		string data = GameHost.NewDataFolder();
 		EngineHost.Start(data, server, 1920, 1080, 420, 1, null);
 		AssetBundleManager.ReportSampleData();

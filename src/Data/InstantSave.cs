@@ -35,9 +35,8 @@ namespace Data
 			writer.Write(pieceShape);
 			WriteShorts(writer, putPieceIndices);
 			WriteShorts(writer, putPiecePatterns);
-			PieceGroupInfo[] groups = pieceGroupInfo ?? new PieceGroupInfo[0];
-			writer.Write(groups.Length);
-			foreach (PieceGroupInfo group in groups)
+			writer.Write(pieceGroupInfo.Length);
+			foreach (PieceGroupInfo group in pieceGroupInfo)
 			{
 				writer.Write(group.posX);
 				writer.Write(group.posY);
@@ -47,25 +46,18 @@ namespace Data
 			}
 		}
 
-		/// <summary>
-		/// Reads what SaveTo wrote. Returns false, and leaves an empty save (no pieces, no groups),
-		/// when the data is cut short, has wrong counts or has bytes left over.
-		/// </summary>
+		/// <summary>Reads what SaveTo wrote; false when the data is cut short.</summary>
 		public bool LoadFrom(BinaryReader reader)
 		{
 			try
 			{
-				short newPieceNum = reader.ReadInt16();
-				bool newIsRotate = reader.ReadBoolean();
-				short newPieceShape = reader.ReadInt16();
-				short[] indices = ReadShorts(reader);
-				short[] putPatterns = ReadShorts(reader);
-				if (indices.Length != putPatterns.Length)
-					return Fail();
-
-				int groupCount = ReadCount(reader, 13);
-				PieceGroupInfo[] groups = new PieceGroupInfo[groupCount];
-				for (int i = 0; i < groupCount; i++)
+				pieceNum = reader.ReadInt16();
+				isRotate = reader.ReadBoolean();
+				pieceShape = reader.ReadInt16();
+				putPieceIndices = ReadShorts(reader);
+				putPiecePatterns = ReadShorts(reader);
+				pieceGroupInfo = new PieceGroupInfo[reader.ReadInt32()];
+				for (int i = 0; i < pieceGroupInfo.Length; i++)
 				{
 					PieceGroupInfo group = new PieceGroupInfo();
 					group.posX = reader.ReadInt16();
@@ -73,43 +65,18 @@ namespace Data
 					group.eulerZ = reader.ReadByte();
 					group.connectedIndices = ReadShorts(reader);
 					group.patterns = ReadShorts(reader);
-					if (group.connectedIndices.Length == 0 || group.connectedIndices.Length != group.patterns.Length)
-						return Fail();
-					groups[i] = group;
+					pieceGroupInfo[i] = group;
 				}
-
-				if (reader.BaseStream.Position != reader.BaseStream.Length)
-					return Fail();
-
-				pieceNum = newPieceNum;
-				isRotate = newIsRotate;
-				pieceShape = newPieceShape;
-				putPieceIndices = indices;
-				putPiecePatterns = putPatterns;
-				pieceGroupInfo = groups;
 				return true;
 			}
-			catch (System.Exception e) when (e is IOException || e is InvalidDataException)
+			catch (EndOfStreamException)
 			{
-				return Fail();
+				return false;
 			}
-		}
-
-		bool Fail()
-		{
-			pieceNum = 0;
-			isRotate = false;
-			pieceShape = 0;
-			putPieceIndices = new short[0];
-			putPiecePatterns = new short[0];
-			pieceGroupInfo = new PieceGroupInfo[0];
-			return false;
 		}
 
 		static void WriteShorts(BinaryWriter writer, short[] values)
 		{
-			if (values == null)
-				values = new short[0];
 			writer.Write(values.Length);
 			foreach (short v in values)
 				writer.Write(v);
@@ -117,20 +84,10 @@ namespace Data
 
 		static short[] ReadShorts(BinaryReader reader)
 		{
-			short[] values = new short[ReadCount(reader, 2)];
+			short[] values = new short[reader.ReadInt32()];
 			for (int i = 0; i < values.Length; i++)
 				values[i] = reader.ReadInt16();
 			return values;
-		}
-
-		// A count that is negative or larger than the bytes left could hold is bad data.
-		static int ReadCount(BinaryReader reader, int bytesPerItem)
-		{
-			int count = reader.ReadInt32();
-			Stream s = reader.BaseStream;
-			if (count < 0 || (long)count * bytesPerItem > s.Length - s.Position)
-				throw new InvalidDataException("bad count " + count);
-			return count;
 		}
 	}
 }

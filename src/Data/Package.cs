@@ -17,6 +17,7 @@ namespace Data
 		public string storeType;   // "best", "new", "sale" or null
 		public bool isPromote;     // shown in the store's pager while not owned
 		public bool isInternal;    // pictures ship in Resources/Texture/<name>/
+		public int levels;         // how many pictures (levelinfos)
 		public LevelInfo[] levelinfos;
 		public Record record;
 
@@ -25,11 +26,9 @@ namespace Data
 		{
 			get
 			{
-				if (levelinfos == null || levelinfos.Length == 0)
-					return 0f;
 				int stars = 0;
 				foreach (LevelInfo level in levelinfos)
-					stars += System.Math.Min(level.record.starCount, 3);
+					stars += level.record.starCount;
 				return stars * 100f / (levelinfos.Length * 3);
 			}
 		}
@@ -39,11 +38,11 @@ namespace Data
 			Records.Save("Package_" + num, record);
 		}
 
-		internal void LoadRecords(int levelCount)
+		internal void LoadRecords()
 		{
 			record = Records.Load<Record>("Package_" + num);
-			levelinfos = new LevelInfo[levelCount];
-			for (int i = 0; i < levelCount; i++)
+			levelinfos = new LevelInfo[levels];
+			for (int i = 0; i < levels; i++)
 				levelinfos[i] = new LevelInfo(num, i);
 		}
 	}

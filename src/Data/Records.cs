@@ -4,8 +4,8 @@ using UnityEngine;
 namespace Data
 {
 	/// <summary>
-	/// Keeps each record as JSON under its own PlayerPrefs key. A missing or unreadable entry gives
-	/// a new player's record.
+	/// Keeps each record as JSON under its own PlayerPrefs key. A missing entry gives a new
+	/// player's record.
 	/// </summary>
 	static class Records
 	{
@@ -16,15 +16,7 @@ namespace Data
 			string json = PlayerPrefs.GetString(key, string.Empty);
 			if (json == string.Empty)
 				return new T();
-			try
-			{
-				return JsonSerializer.Deserialize<T>(json, options) ?? new T();
-			}
-			catch (JsonException)
-			{
-				Debug.LogWarning("Bad saved record " + key + ", starting it anew");
-				return new T();
-			}
+			return JsonSerializer.Deserialize<T>(json, options) ?? new T();
 		}
 
 		public static void Save(string key, object record)

@@ -1,4 +1,3 @@
-using System;
 using System.Text.Json;
 using UnityEngine;
 
@@ -18,45 +17,15 @@ namespace Data
 
 		class Catalog
 		{
-			public Entry[] packages;
-		}
-
-		class Entry
-		{
-			public int num;
-			public string name;
-			public string display;
-			public string iap;
-			public string storeType;
-			public bool isPromote;
-			public bool isInternal;
-			public int levels;
+			public Package[] packages;
 		}
 
 		public Root()
 		{
 			TextAsset asset = Resources.Load("Data/packages") as TextAsset;
-			if (asset == null)
-				throw new InvalidOperationException("Resources Data/packages is missing");
-			Catalog catalog = JsonSerializer.Deserialize<Catalog>(asset.text, new JsonSerializerOptions { IncludeFields = true });
-
-			packages = new Package[catalog.packages.Length];
-			for (int i = 0; i < packages.Length; i++)
-			{
-				Entry e = catalog.packages[i];
-				Package p = new Package
-				{
-					num = e.num,
-					name = e.name,
-					display = e.display,
-					iap = e.iap,
-					storeType = e.storeType,
-					isPromote = e.isPromote,
-					isInternal = e.isInternal,
-				};
-				p.LoadRecords(e.levels);
-				packages[i] = p;
-			}
+			packages = JsonSerializer.Deserialize<Catalog>(asset.text, new JsonSerializerOptions { IncludeFields = true }).packages;
+			foreach (Package p in packages)
+				p.LoadRecords();
 
 			options = new Options.OptionInfo();
 		}

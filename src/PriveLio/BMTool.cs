@@ -32,8 +32,7 @@ namespace PriveLio
 		/// </summary>
 		public static float ConvertPixelToWorldLength(Camera cam, float px)
 		{
-			float pixelHeight = cam.pixelHeight > 0 ? cam.pixelHeight : Screen.height;
-			return px * cam.orthographicSize * 2f / pixelHeight;
+			return px * cam.orthographicSize * 2f / cam.pixelHeight;
 		}
 
 		/// <summary>
@@ -50,8 +49,8 @@ namespace PriveLio
 		/// outer side and 2*i+1 on the inner side (uv.y 0 and 1, uv.x the distance along the path
 		/// from 0 to uvRepeat), white vertex colors, and each stretch between two points one quad.
 		/// closed: the path is a loop (its last point may repeat the first), so the joins at the
-		/// ends bend toward the other end and the inner side is the loop's interior. flip swaps the
-		/// outer and inner sides. Joins are mitred so the strip keeps its width around corners.
+		/// ends bend toward the other end and the inner side is the loop's interior. flip is unused
+		/// (every caller passes false). Joins are mitred so the strip keeps its width around corners.
 		/// </summary>
 		public static Mesh CreateLineMesh(Vector3[] path, float width, int uvRepeat, bool flip, bool closed, LineOffset offset)
 		{
@@ -64,7 +63,6 @@ namespace PriveLio
 			// counterclockwise loop, whose interior is on the left.
 			float side = -1f;
 			if (closed && SignedArea(path) > 0f) side = 1f;
-			if (flip) side = -side;
 
 			float total = 0f;
 			for (int i = 1; i < n; i++) total += (path[i] - path[i - 1]).magnitude;
@@ -157,7 +155,7 @@ namespace PriveLio
 		}
 
 		// Positive when the points run counterclockwise (x right, y up).
-		static float SignedArea(Vector3[] path)
+		public static float SignedArea(Vector3[] path)
 		{
 			float area = 0f;
 			for (int i = 0; i < path.Length; i++)

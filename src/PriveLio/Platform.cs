@@ -26,7 +26,7 @@ namespace PriveLio
 			// The player owns a non-consumable item (a paid pack, the premium edition or ad-free).
 			public static bool IsRich
 			{
-				get { return Wallet.Instance != null && Wallet.Instance.hasNonConsumable; }
+				get { return Wallet.Instance.hasNonConsumable; }
 			}
 
 			// Opens the game's page in the store (for rating).

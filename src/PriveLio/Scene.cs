@@ -119,7 +119,7 @@ public static class Scene
 		ShowOverlay(name, string.Empty);
 	}
 
-	// An overlay's handler is entered as a scene (IGameScene) or as a popup (IPopupWnd), whichever it is.
+	// An overlay's handler is entered as a scene (IGameScene).
 	public static void ShowOverlay(string name, object param)
 	{
 		Prepare();
@@ -130,15 +130,7 @@ public static class Scene
 			overlays.Add(name);
 		root.SetActive(true);
 		Exchange(root);
-		IGameScene scene = Handler<IGameScene>(root);
-		if (scene != null)
-		{
-			scene.OnEnterScene(param);
-			return;
-		}
-		IPopupWnd popup = Handler<IPopupWnd>(root);
-		if (popup != null)
-			popup.OnEnterPopup(param);
+		Handler<IGameScene>(root).OnEnterScene(param);
 	}
 
 	public static void SendMessage<T>(string message) where T : Component
@@ -182,12 +174,7 @@ public static class Scene
 			}
 			blocks[key] = loading;
 		}
-		if (loading.message != null)
-		{
-			if (loading.message.GetComponent<TextMesh>() == null)
-				loading.message.AddComponent<TextMesh>();
-			loading.Text = message;
-		}
+		loading.Text = message;
 		loading.Show();
 	}
 

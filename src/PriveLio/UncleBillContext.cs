@@ -60,7 +60,7 @@ namespace PriveLio
 			// The wallet's entry for itemId (null when the wallet holds none yet).
 			public InventoryItem GetItem()
 			{
-				return Wallet.Instance == null ? null : Wallet.Instance.Get(itemId);
+				return Wallet.Instance.Get(itemId);
 			}
 		}
 	}

@@ -1,20 +1,14 @@
-using System;
-
 namespace PriveLio
 {
-	// The static face of the player's wallet (set up by Platform.Init) and its change events.
+	// The static face of the player's wallet (set up by Platform.Init).
 	public static class Wallet
 	{
 		public static WalletInstance Instance;
 
-		public static event Action<InventoryItem, int> onItemChanged;
-		public static event Action onLoadingDone;
-		public static event Action<int> onCoin;
-
-		// How many of item `id` the player holds (0 before the wallet exists).
+		// How many of item `id` the player holds.
 		public static int GetItemCount(string id)
 		{
-			return Instance == null ? 0 : Instance.GetItemCount(id);
+			return Instance.GetItemCount(id);
 		}
 
 		public static void GainGameMoney(int earned, string where)
@@ -22,22 +16,17 @@ namespace PriveLio
 			Instance.GainGameMoney(earned, where);
 		}
 
+		// Nothing in the game listens to these wallet events.
 		public static void FireItemChangedEvent(InventoryItem item, int delta)
 		{
-			if (onItemChanged != null)
-				onItemChanged(item, delta);
 		}
 
 		public static void FireLoadingDoneEvent()
 		{
-			if (onLoadingDone != null)
-				onLoadingDone();
 		}
 
 		public static void FireCoinEvent(int delta)
 		{
-			if (onCoin != null)
-				onCoin(delta);
 		}
 	}
 }

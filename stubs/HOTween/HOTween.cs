@@ -41,7 +41,6 @@ namespace Holoville.HOTween
 		internal float overshoot = 1.70158f;
 		internal float delay;
 		internal TweenDelegate.TweenCallback onComplete;
-		internal int intId = -1;
 
 		public TweenParms Prop(string propName, object endValue) { return Prop(propName, endValue, false); }
 
@@ -65,15 +64,16 @@ namespace Holoville.HOTween
 		public TweenParms Delay(float seconds) { delay = seconds; return this; }
 
 		public TweenParms OnComplete(TweenDelegate.TweenCallback callback) { onComplete = callback; return this; }
-		public TweenParms IntId(int value) { intId = value; return this; }
+		// Ids address tweens in HOTween; nothing here looks tweens up by id, so they are not kept.
+		public TweenParms IntId(int value) { return this; }
 	}
 
 	public class SequenceParms
 	{
 		internal TweenDelegate.TweenCallback onComplete;
-		internal string id = "";
 
-		public SequenceParms Id(string value) { id = value; return this; }
+		// Not kept, as IntId.
+		public SequenceParms Id(string value) { return this; }
 		public SequenceParms OnComplete(TweenDelegate.TweenCallback callback) { onComplete = callback; return this; }
 	}
 
@@ -85,9 +85,6 @@ namespace Holoville.HOTween
 		bool _complete;
 		bool _killed;
 		bool _paused;
-
-		public string id = "";
-		public int intId = -1;
 
 		// Seconds from start to end, delay included.
 		public abstract float fullDuration { get; }
@@ -181,7 +178,6 @@ namespace Holoville.HOTween
 			_ease = p.easeType;
 			_overshoot = p.overshoot;
 			onComplete = p.onComplete;
-			intId = p.intId;
 			foreach (TweenParms.PropSpec spec in p.props)
 				AddProp(spec);
 		}
@@ -280,12 +276,10 @@ namespace Holoville.HOTween
 		static float[] ToFloats(Type type, object value)
 		{
 			if (value is float) return new[] { (float)value };
-			if (value is double || value is int) return new[] { Convert.ToSingle(value) };
 			if (value is Vector2) { var v = (Vector2)value; return type == typeof(Vector2) ? new[] { v.x, v.y } : new[] { v.x, v.y, 0f }; }
 			if (value is Vector3) { var v = (Vector3)value; return type == typeof(Vector2) ? new[] { v.x, v.y } : new[] { v.x, v.y, v.z }; }
 			if (value is Quaternion) { var v = ((Quaternion)value).eulerAngles; return new[] { v.x, v.y, v.z }; }
 			if (value is Color) { var c = (Color)value; return new[] { c.r, c.g, c.b, c.a }; }
-			if (value is Color32) { Color c = (Color32)value; return new[] { c.r, c.g, c.b, c.a }; }
 			throw new ArgumentException("HOTween: cannot tween to a " + (value == null ? "null" : value.GetType().Name));
 		}
 
@@ -326,7 +320,6 @@ namespace Holoville.HOTween
 		public Sequence(SequenceParms p)
 		{
 			onComplete = p.onComplete;
-			id = p.id;
 			Pause();
 			HOTween.Add(this);
 		}
@@ -382,6 +375,9 @@ namespace Holoville.HOTween
 	{
 		static readonly List<TweenComponent> running = new List<TweenComponent>();
 
+		// EngineHost.Start leaves OnFrame as it is, so one subscription lasts across restarts.
+		static HOTween() { EngineHost.OnFrame += Update; }
+
 		public static Tweener To(object target, float duration, string propName, object endValue)
 		{
 			return To(target, duration, new TweenParms().Prop(propName, endValue));
@@ -396,34 +392,20 @@ namespace Holoville.HOTween
 		}
 
 		// Every tween on the target (sequences holding one included) jumps to its end and runs its
-		// callbacks. Returns how many were completed.
-		public static int Complete(object target)
+		// callbacks.
+		public static void Complete(object target)
 		{
-			int n = 0;
 			foreach (TweenComponent c in running.ToArray())
-			{
 				if (c.HasTarget(target))
-				{
 					c.Complete();
-					n++;
-				}
-			}
-			return n;
 		}
 
-		// Every tween on the target stops where it is, without callbacks. Returns how many.
-		public static int Kill(object target)
+		// Every tween on the target stops where it is, without callbacks.
+		public static void Kill(object target)
 		{
-			int n = 0;
 			foreach (TweenComponent c in running.ToArray())
-			{
 				if (c.HasTarget(target))
-				{
 					c.Kill();
-					n++;
-				}
-			}
-			return n;
 		}
 
 		// True while a playing tween (in its delay or moving) has this target.
@@ -439,10 +421,6 @@ namespace Holoville.HOTween
 		{
 			if (!running.Contains(c))
 				running.Add(c);
-			// Subscribed again on each new tween, so the tweens run even after the engine's world
-			// was started anew.
-			EngineHost.OnFrame -= Update;
-			EngineHost.OnFrame += Update;
 		}
 
 		internal static void Remove(TweenComponent c)

@@ -89,6 +89,8 @@ namespace UnityEngine
 			{ "OptionSceneHandler.showPuzzlePreviewCheck", "+tk2dSprite" }, { "OptionSceneHandler.showPieceShadowCheck", "+tk2dSprite" },
 			{ "OptionSceneHandler.showTimeCheck", "+tk2dSprite" }, { "OptionSceneHandler.organizedScatterCheck", "+tk2dSprite" },
 			{ "IntroSceneHandler.playBtn", "+tk2dSprite" }, { "IntroSceneHandler.touchToStart", "+tk2dSprite" },
+			{ "LeftSideMenuOverlayHandler.pauseBtn", "+tk2dSprite" }, { "LeftSideMenuOverlayHandler.edgeBtn", "+tk2dSprite" },
+			{ "LeftSideMenuOverlayHandler.hintPreviewBtn", "+tk2dSprite" },
 		};
 
 		const int MaxDepth = 3;

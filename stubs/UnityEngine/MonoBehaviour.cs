@@ -1,5 +1,5 @@
-// Stands in for the Unity engine's MonoBehaviour with its life cycle (Awake, OnEnable, Start, Update, LateUpdate,
-// OnDisable, OnDestroy) and coroutines (null, WaitForSeconds, nested IEnumerator/Coroutine, WWW), plus the
+// Stands in for the Unity engine's MonoBehaviour with its life cycle (Awake, OnEnable, Start, Update,
+// OnDisable) and coroutines (null, WaitForSeconds, nested IEnumerator/Coroutine, WWW), plus the
 // frame loop, end-of-frame Destroy and message lookup that drive them.
 using System;
 using System.Collections;
@@ -12,7 +12,7 @@ namespace UnityEngine
 	{
 		internal bool awoken, started;
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine, null); }
+		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
 	}
 
 	public class YieldInstruction { }
@@ -20,7 +20,6 @@ namespace UnityEngine
 	{
 		internal IEnumerator routine;
 		internal MonoBehaviour owner;
-		internal string methodName;
 		internal bool done;
 		internal object wait;
 		internal int waitFrame;
@@ -112,7 +111,7 @@ namespace UnityEngine
 			{
 				var r = m.Invoke(target, args);
 				var e = r as IEnumerator;
-				if (e != null && target is MonoBehaviour) StartCoroutine((MonoBehaviour)target, e, m.Name);
+				if (e != null && target is MonoBehaviour) StartCoroutine((MonoBehaviour)target, e);
 				return r;
 			}
 			catch (TargetInvocationException ex) { LogException(ex.InnerException ?? ex); }
@@ -199,7 +198,6 @@ namespace UnityEngine
 						var mb = c as MonoBehaviour;
 						if (mb == null || mb.destroyed) continue;
 						if (on) Deactivate(mb); else StopCoroutines(mb, x => true);
-						if (mb.awoken) Call(mb, "OnDestroy");
 					}
 				}
 				go.transform.DetachForDestroy();
@@ -219,7 +217,6 @@ namespace UnityEngine
 				if (mb != null)
 				{
 					if (mb.gameObject.activeInHierarchy) Deactivate(mb); else StopCoroutines(mb, x => true);
-					if (mb.awoken) Call(mb, "OnDestroy");
 				}
 				comp.destroyed = true;
 				comp.gameObject.components.Remove(comp);
@@ -229,7 +226,7 @@ namespace UnityEngine
 		}
 
 		// ---- coroutines ----
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
@@ -237,7 +234,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			var co = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(co);
 			Step(co);
 			return co;
@@ -252,7 +249,7 @@ namespace UnityEngine
 				if (co.done) return;
 				if (!more) { Finish(co); return; }
 				object y = co.routine.Current;
-				if (y is IEnumerator) y = StartCoroutine(co.owner, (IEnumerator)y, null);
+				if (y is IEnumerator) y = StartCoroutine(co.owner, (IEnumerator)y);
 				co.wait = y;
 				co.waitFrame = frame;
 				if (y is WaitForSeconds) co.waitUntil = Time.time + ((WaitForSeconds)y).seconds;
@@ -319,8 +316,7 @@ namespace UnityEngine
 				while (t != null && t != root.transform) t = t.parent;
 				if (t == null) continue;
 				mb.started = true;
-				var m = FindMethod(mb.GetType(), "Start");
-				if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
+				Call(mb, "Start");
 			}
 		}
 
@@ -336,15 +332,12 @@ namespace UnityEngine
 				{
 					if (!Runs(mb) || mb.started) continue;
 					mb.started = true;
-					var m = FindMethod(mb.GetType(), "Start");
-					if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
+					Call(mb, "Start");
 				}
 			} while (pending.Count > 0);
 			foreach (var mb in LiveBehaviours())
 				if (Runs(mb) && mb.started) Call(mb, "Update");
 			RunCoroutines();
-			foreach (var mb in LiveBehaviours())
-				if (Runs(mb) && mb.started) Call(mb, "LateUpdate");
 			EngineHost.RaiseFrame();
 			foreach (var p in pendingDestroy.ToArray())
 				if (p.Value <= Time.time + 1e-5f) { pendingDestroy.Remove(p); DestroyNow(p.Key); }

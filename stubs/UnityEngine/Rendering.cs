@@ -63,7 +63,6 @@ namespace UnityEngine
 		public int[] triangles = new int[0];
 		public Vector2[] uv = new Vector2[0];
 		public Color[] colors = new Color[0];
-		public Vector3[] normals = new Vector3[0];
 		public Bounds bounds;
 		public void RecalculateBounds()
 		{
@@ -72,22 +71,10 @@ namespace UnityEngine
 			foreach (var v in vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-		public void RecalculateNormals()
-		{
-			var n = new Vector3[vertices.Length];
-			for (int i = 0; i + 2 < triangles.Length; i += 3)
-			{
-				int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-				var f = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
-				n[a] += f; n[b] += f; n[c] += f;
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			normals = n;
-		}
+		public void RecalculateNormals() { }
 	}
 
 	public enum TextureFormat { ARGB32 = 5 }
-	public enum RenderTextureFormat { Default = 7 }
 
 	public class Texture : Object
 	{
@@ -157,8 +144,7 @@ namespace UnityEngine
 	{
 		public static RenderTexture active;
 		public bool useMipMap;
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { w = width; h = height; }
+		public RenderTexture(int width, int height, int depth) { w = width; h = height; }
 		public bool Create() { return true; }
 		public void Release() { }
 	}
@@ -263,7 +249,6 @@ namespace UnityEngine
 
 	public sealed class AudioClip : Object
 	{
-		public float length = 1f;
 	}
 
 
@@ -275,14 +260,13 @@ namespace UnityEngine
 		public float pitch = 1f;
 		public bool loop;
 		bool playing;
-		float startedAt;
 		public bool isPlaying
 		{
-			get { return playing && (loop || clip == null || Time.time < startedAt + clip.length); }
+			get { return playing; }
 		}
 		public void Play()
 		{
-			playing = true; startedAt = Time.time;
+			playing = true;
 			Debug.Log("[Sound] play " + (clip == null ? "(no clip)" : clip.name) + " volume " + volume.ToString("0.##") + (loop ? " loop" : ""));
 		}
 		public void Stop()

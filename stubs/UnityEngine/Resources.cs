@@ -86,23 +86,8 @@ namespace UnityEngine
 				return new Texture2D(w, h) { name = name };
 			}
 			f = Existing(path, soundExt);
-			if (f != null) return new AudioClip { name = name, length = WavLength(f) };
+			if (f != null) return new AudioClip { name = name };
 			return null;
-		}
-
-		static float WavLength(string file)
-		{
-			try
-			{
-				var d = File.ReadAllBytes(file);
-				if (d.Length > 44 && d[0] == 'R' && d[1] == 'I' && d[2] == 'F' && d[3] == 'F')
-				{
-					int byteRate = BitConverter.ToInt32(d, 28);
-					if (byteRate > 0) return (d.Length - 44) / (float)byteRate;
-				}
-			}
-			catch (Exception) { }
-			return 1f;
 		}
 
 		// The JSON's members fill the fields of the same name (public or [SerializeField]).
