@@ -9,13 +9,13 @@ public class ScreenTests
 {
 	// The first launch plays the tutorial; Puzzles leads on to the package list.
 	const string Tutorial = "wait 1; mouse down 500 500; wait 3; click PlayScene OnClickPuzzles; wait 1";
-	const string ToPackages = "wait 1; click IntroScene OnClickPlay; frames 1";
+	const string ToPackages = "wait 1; click IntroScene OnClickPlay; wait 1";
 	const string Move = "touch 0 began 1630 73; touch 0 moved 1000 500; touch 0 ended 1000 500";
 
 	static string Run(string commands, string data, params string[] more)
 	{
-		// Short forms: PH#N, LW#N tap the N-th package or level tile; CP, IP, OP, IW#, DP, SM, CO click on a scene or popup.
-		commands = Regex.Replace(commands, @"(PH|LW)#(\d+)", m => "click " + (m.Groups[1].Value == "PH" ? "Package" : "LevelWidget") + "Handler(Clone)#" + m.Groups[2].Value + " OnClickSelf");
+		// Short forms: PH#N, LW#N tap the N-th package or level tile (and wait for its downloads); CP, IP, OP, IW#, DP, SM, CO click on a scene or popup.
+		commands = Regex.Replace(commands, @"(PH|LW)#(\d+)", m => "click " + (m.Groups[1].Value == "PH" ? "Package" : "LevelWidget") + "Handler(Clone)#" + m.Groups[2].Value + " OnClickSelf; wait 1");
 		string[] forms = { "CP ", "ChoosePlayScene ", "IP ", "InProgressScene ", "OP ", "OptionScene ", "IW#", "InProgressWidgetHandler(Clone)#",
 			"DP ", "DeletePopup ", "SM ", "LeftSideMenuOverlay ", "CO ", "ContinuePopup ", "PUZZLES", "PlayScene OnClickPuzzles" };
 		for (int i = 0; i < forms.Length; i += 2)
@@ -59,8 +59,9 @@ public class ScreenTests
 		string data = Player("wallet_inventory", "[\"pack_castles\",1,\"pack_oceans\",1]",
 			"Package_3", "{\"boughtDate\":\"2026/01/02\",\"isPlayed\":true}",
 			"Package_8", "{\"boughtDate\":\"2026/03/04\"}");
-		string o = Run(ToPackages + "; screen", data, "--server", server);
-		string[] list = Screen(o, 1);
+		string o = Run("wait 1; click IntroScene OnClickPlay; screen; wait 1; screen", data, "--server", server);
+		Assert.True(Has(Screen(o, 1), "PH/loading/circle")); // a spinner while the pictures download
+		string[] list = Screen(o, 2);
 		string names = Tiles(list, "packageName");
 		// Free and bought packs, the bought newest first, then the store and camera tiles.
 		Assert.StartsWith("Kittens,Autumn,Oceans,Puppies,", names);

@@ -220,6 +220,13 @@ public class StoreTests
 		Assert.Equal(1, loaded.GetItemCount("pack_oceans"));
 	}
 
+	// Runs the download as the engine runs a coroutine: a yielded WWW is waited for, frame by frame.
+	static void Download(string name)
+	{
+		for (IEnumerator e = AssetBundleManager.downloadAssetBundle(name); e.MoveNext();)
+			do EngineHost.Frame(); while (e.Current is WWW && !((WWW)e.Current).isDone);
+	}
+
 	[Fact]
 	public void TheCacheDownloadsOnceThenReadsTheDisk()
 	{
@@ -229,14 +236,14 @@ public class StoreTests
 		AssetBundleManager.ReportSampleData();
 		string file = Path.Combine(server, "jigsawpuzzleparty", "t_1_android.unity3d");
 		for (int i = 0; i < 2; i++) {
-			for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_1"); e.MoveNext();) EngineHost.Frame();
+			Download("t_1");
 			AssetBundle bundle = AssetBundleManager.getAssetBundle("t_1");
 			Assert.NotNull(bundle.Load("1") as Texture2D);
 			Assert.True(File.Exists(Path.Combine(data, "t_1_android.unity3d")));
 			AssetBundleManager.Unload("t_1", false);
 			File.Delete(file);                               // the second round has only the disk
 		}
-		for (IEnumerator e = AssetBundleManager.downloadAssetBundle("t_2"); e.MoveNext();) EngineHost.Frame();
+		Download("t_2");
 		Assert.Null(AssetBundleManager.getAssetBundle("t_2"));
 		AssetBundleManager.ReportSampleData();
 		Assert.Matches(@"logEvent\(ABundle.Statics, 1, 2, ", DWATTHelper.Events.Last());

@@ -15,8 +15,10 @@ namespace UnityEngine
 		Texture2D tex;
 		AssetBundle bundle;
 		readonly int startFrame = Time.frameCount;
+		float doneAt = Time.time;
 
-		// The read happens at once; the download counts as done from the next frame on.
+		// The read happens at once; the download counts as done from the next frame on, and one from
+		// the picture server only after half a second, so its spinner shows meanwhile.
 		public WWW(string url)
 		{
 			address = url;
@@ -27,6 +29,7 @@ namespace UnityEngine
 				if (uri.IsFile) file = uri.LocalPath;
 				else if (uri.Scheme == "http" || uri.Scheme == "https")
 				{
+					doneAt += 0.5f;
 					if (string.IsNullOrEmpty(EngineHost.ServerPath)) { err = "Could not resolve host: " + uri.Host; return; }
 					file = Path.Combine(EngineHost.ServerPath, Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/'));
 				}
@@ -37,7 +40,7 @@ namespace UnityEngine
 			catch (Exception e) { err = e.Message; }
 		}
 
-		public bool isDone { get { return Time.frameCount > startFrame; } }
+		public bool isDone { get { return Time.frameCount > startFrame && Time.time >= doneAt; } }
 		public string error { get { return err; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
 		public Texture2D texture
