@@ -79,7 +79,7 @@ public class StoreTests
 	{
 		string server = GameHost.Server("premium_0_preview:0_preview", "premium_1_preview:1_preview");
 		string output = Run(ToPackages + StoreTile + "click Recommend OnClickSelf; wait 1; screen; "
-			+ "click BuyPackageScene OnBuy; wait 1; screen; escape; wait 1; screen", Played(), "--server", server);
+			+ "click BuyPackageScene OnBuy; screen; wait 1; screen; escape; wait 1; screen", Played(), "--server", server);
 		string[] s = Screens(output);
 		Assert.StartsWith("BuyPackageScene", s[0]);
 		Assert.Contains("titleText text \"Premium Edition\"", s[0]);
@@ -89,9 +89,11 @@ public class StoreTests
 		Assert.Contains("preview texture Camera", s[0]);
 		Assert.Contains("preview texture 1_preview", s[0]);
 		Assert.Contains("store: buy premiumedition not paid", output);
-		Assert.StartsWith("BuyPackageScene", s[1]);
-		Assert.Contains("popups: \n", s[1]);
-		Assert.Contains("Recommend/packageName text \"Premium Edition\"", s[2]);
+		Assert.Contains("Loading/message text \"Loading\"", s[1]);   // blocked while the store answers
+		Assert.StartsWith("BuyPackageScene", s[2]);
+		Assert.DoesNotContain("Loading/message", s[2]);
+		Assert.Contains("popups: \n", s[2]);
+		Assert.Contains("Recommend/packageName text \"Premium Edition\"", s[3]);
 	}
 
 	[Fact]
@@ -104,6 +106,7 @@ public class StoreTests
 		StoreService.PayForTests = true;
 		try { host.Run("click BuyPackageScene OnBuy"); }
 		finally { StoreService.PayForTests = false; }
+		host.Run("wait 1");
 		Data.Package premium = DataContainer<Data.Root>.Data.packages[0];
 		Assert.Equal(1, Wallet.GetItemCount("premiumedition"));
 		Assert.False(premium.record.isLock);

@@ -1,6 +1,6 @@
 // Stands in for the platform's billing and store page (PriveLio.StoreService). Purchases answer
 // unpaid, unless a test sets PayForTests: then a purchase is paid, the wallet gains the item and is
-// saved before the callback, and a restore succeeds.
+// saved before the callback, and a restore succeeds. Like a store, it answers half a second later.
 using System;
 using UnityEngine;
 
@@ -21,15 +21,27 @@ namespace PriveLio
 				Wallet.Instance.Gain(item, "iap");
 				Wallet.Instance.Save();
 			}
-			if (callback != null)
-				callback(paid);
+			Later(() => callback(paid));
 		}
 
 		public static void ProcessRestoreAllPurchases(Action<bool> callback)
 		{
-			Debug.Log("store: restore " + (PayForTests ? "done" : "failed"));
-			if (callback != null)
-				callback(PayForTests);
+			bool done = PayForTests;
+			Debug.Log("store: restore " + (done ? "done" : "failed"));
+			Later(() => callback(done));
+		}
+
+		static void Later(Action answer)
+		{
+			float at = Time.time + 0.5f;
+			Action wait = null;
+			wait = () => {
+				if (Time.time < at)
+					return;
+				EngineHost.OnFrame -= wait;
+				answer();
+			};
+			EngineHost.OnFrame += wait;
 		}
 
 		// The app's page in the store (for rating).
