@@ -144,8 +144,9 @@ namespace UnityEngine
 			if (mb.awoken && mb.enabled) Call(mb, "OnDisable");
 			StopCoroutines(mb, c => true);
 		}
-		// The subtree whose active-in-hierarchy state changed with go.
-		static List<GameObject> Affected(GameObject go)
+		// go and the objects under it (only the active ones when activeOnly: the subtree whose
+		// active-in-hierarchy state changed with go).
+		static List<GameObject> Subtree(GameObject go, bool activeOnly)
 		{
 			var list = new List<GameObject>();
 			var stack = new Stack<GameObject>();
@@ -157,14 +158,14 @@ namespace UnityEngine
 				for (int i = g.transform.children.Count - 1; i >= 0; i--)
 				{
 					var c = g.transform.children[i].gameObject;
-					if (c.activeSelf) stack.Push(c);
+					if (c.activeSelf || !activeOnly) stack.Push(c);
 				}
 			}
 			return list;
 		}
 		internal static void HierarchyActiveChanged(GameObject go, bool active)
 		{
-			foreach (var g in Affected(go))
+			foreach (var g in Subtree(go, true))
 				foreach (var c in g.components.ToArray())
 				{
 					var mb = c as MonoBehaviour;
@@ -181,15 +182,7 @@ namespace UnityEngine
 			var go = obj as GameObject;
 			if (go != null)
 			{
-				var all = new List<GameObject>();
-				var stack = new Stack<GameObject>();
-				stack.Push(go);
-				while (stack.Count > 0)
-				{
-					var g = stack.Pop();
-					all.Add(g);
-					foreach (var c in g.transform.children) stack.Push(c.gameObject);
-				}
+				var all = Subtree(go, false);
 				foreach (var g in all)
 				{
 					bool on = g.activeInHierarchy;
