@@ -60,9 +60,13 @@ public class HostRunner
 		case "wait": Frames((int)Math.Ceiling(Number(w[1]) / EngineHost.FrameTime)); return true;
 		case "click": return Click(w);
 		case "scroll":
-			GameObject bar = FindObject(w[1]);
-			if (bar == null) return false;
-			bar.GetComponent<tk2dUIScrollbar>().Value = Number(w[2]);
+			GameObject target = FindObject(w[1]);
+			tk2dUIScrollbar bar = target == null ? null : target.GetComponent<tk2dUIScrollbar>();
+			if (bar == null) {
+				Console.WriteLine("no active scrollbar " + w[1]);
+				return true;
+			}
+			bar.Value = Number(w[2]);
 			Frames(1);
 			return true;
 		case "touch":
@@ -96,8 +100,11 @@ public class HostRunner
 
 	void Frames(int n)
 	{
-		for (int i = 0; i < n && !Quit; i++)
+		// A quit (ExitPopup's Yes) ends the game with the frame it was asked in.
+		for (int i = 0; i < n; i++) {
 			EngineHost.Frame();
+			if (Quit) break;
+		}
 	}
 
 	static float Number(string s)
@@ -193,7 +200,7 @@ public class HostRunner
 			return "text \"" + text.text + "\"";
 		tk2dBaseSprite sprite = o.GetComponent<tk2dBaseSprite>();
 		if (sprite != null)
-			return "sprite " + sprite.CurrentSpriteName;
+			return sprite.scale.x == 0f || sprite.scale.y == 0f ? null : "sprite " + sprite.CurrentSpriteName;
 		Renderer r = o.GetComponent<Renderer>();
 		if (r != null && r.enabled && r.sharedMaterial != null && r.sharedMaterial.mainTexture != null)
 			return "texture " + r.sharedMaterial.mainTexture.name;

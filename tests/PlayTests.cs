@@ -61,7 +61,7 @@ public class PlayTests
 		Assert.Contains("/PG0/P1_", parts[2]);                           // P1 joined P0's group
 		Assert.DoesNotContain("TutorialOverlay", parts[2]);
 		Assert.Contains("analytics: endStageEvent(True", parts[2]);
-		Assert.Equal(6, Regex.Matches(parts[3], @"PlayScene/star\d sprite").Count);   // three slots and three stars
+		Assert.Equal(6, Regex.Matches(parts[3], @"PlayScene/star\[?\d\]? sprite").Count);   // three slots and three stars
 		Assert.Contains("scene: " + next, parts[4]);
 		Assert.Contains("\"isFinishTutorial\":true", Prefs(data)["Options"]);
 	}
@@ -104,7 +104,7 @@ public class PlayTests
 		Assert.Contains("timer text \"05:", parts[7]);
 		// the last piece ends the puzzle: one star on a phone 4x4, the rate popup after five minutes
 		Assert.Contains("popups: RatePopup", parts[8]);
-		Assert.Equal(4, Regex.Matches(parts[8], @"PlayScene/star\d sprite").Count);
+		Assert.Equal(4, Regex.Matches(parts[8], @"PlayScene/star\[?\d\]? sprite").Count);
 		Assert.Contains("store: page opened", parts[8]);
 		Assert.Contains("scene: ChoosePlayScene", parts[9]);
 		Dictionary<string, string> prefs = Prefs(data);
@@ -132,10 +132,13 @@ public class PlayTests
 	{
 		string data = GameHost.NewDataFolder();
 		string[] first = Run(data, TutorialPhone + "click ChoosePlayScene OnClickStar1; click ChoosePlayScene OnClickRotate; click ChoosePlayScene OnClickStartPlay; wait 6; "
-			+ "screen; click RotateInfoPopup OnClickOK; d 290 775 1235 815; d 236 613 960 540; d 1231 811 831 661; wait 1; screen");
+			+ "screen; click RotateInfoPopup OnClickOK; d 290 775 1235 815; d 236 613 960 540; d 1231 811 831 661; wait 1; screen; wait 20; escape; click ExitPopup OnClickYes");
 		Assert.Contains("popups: RotateInfoPopup", first[1]);
 		string[] left = Pieces(first[2]);
 		Assert.Equal(16, left.Length);
+		// Quitting from the exit popup banks the run's play time and ends the stage.
+		Assert.Contains("analytics: endStageEvent(False", first[2]);
+		Assert.Matches("playTime\":2\\d,", Prefs(data)["Level_49_0"]);
 
 		string[] again = Run(data, "wait 6; screen; d 831 661 300 300; screen; click PlayScene OnClickRetry; wait 1; click ChoosePlayScene OnClickStartPlay; screen; "
 			+ "click ContinuePopup OnClickContinue; wait 6; screen; click PlayScene OnClickRetry; wait 1; click ChoosePlayScene OnClickStartPlay; click ContinuePopup OnClickStartNew; wait 6; screen");

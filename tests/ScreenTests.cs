@@ -59,7 +59,7 @@ public class ScreenTests
 		string data = Player("wallet_inventory", "[\"pack_castles\",1,\"pack_oceans\",1]",
 			"Package_3", "{\"boughtDate\":\"2026/01/02\",\"isPlayed\":true}",
 			"Package_8", "{\"boughtDate\":\"2026/03/04\"}");
-		string o = Run("wait 1; click IntroScene OnClickPlay; screen; wait 1; screen", data, "--server", server);
+		string o = Run("wait 1; click IntroScene OnClickPlay; screen; wait 1; screen; mouse down 960 100; mouse drag 960 1000; mouse up 960 1000; screen", data, "--server", server);
 		Assert.True(Has(Screen(o, 1), "PH/loading/circle")); // a spinner while the pictures download
 		string[] list = Screen(o, 2);
 		string names = Tiles(list, "packageName");
@@ -77,6 +77,9 @@ public class ScreenTests
 		Assert.Equal(2, Count(list, "PH/lockObj")); // the two bonus packs
 		// Free packs read "free", a bought pack "new" until it is first opened, then "purchased".
 		Assert.Matches("^free,free,new,free,[^p]*purchased[^p]*$", string.Join(",", list.Where(l => l.Contains("newGO sprite")).Select(l => l.Split(' ')[2])));
+		// A drag up scrolls the list with the finger.
+		Func<int, int> kittensY = n => int.Parse(Regex.Match(string.Join("\n", Screen(o, n)), "\"Kittens\" @\\(\\d+,(-?\\d+)").Groups[1].Value);
+		Assert.Equal(kittensY(2) + 900, kittensY(3));
 
 		// Each kind of tile opens its scene; Escape goes back, from the list to the intro.
 		o = Run(ToPackages + "; PH#2; screen; escape; PH#" + (count - 2)

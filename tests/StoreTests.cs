@@ -58,7 +58,7 @@ public class StoreTests
 	public void StorePagesPromotedPacksListsPaidOnesAndOpensTheBuyScene()
 	{
 		string[] s = Screens(Run(ToPackages + StoreTile + "screen; "
-			+ "mouse down 960 540; mouse drag 800 540; mouse drag 600 540; mouse up 600 540; screen; "
+			+ "mouse down 960 756; mouse drag 800 756; mouse drag 600 756; mouse up 600 756; screen; "
 			+ "mouse down 960 200; mouse drag 960 300; mouse drag 960 600; mouse up 960 600; screen; "
 			+ "click MorePackageWidgetHandler(Clone)#4 OnClickSelf; wait 1; screen", Played()));
 		Assert.StartsWith("StoreScene", s[0]);
@@ -184,7 +184,7 @@ public class StoreTests
 		bool all = ids.Length == 9;
 		Assert.Equal(all, s[1].Contains("StoreScene/soldOut sprite"));
 		Assert.Equal(all, s[1].Contains("StoreScene/title sprite"));
-		Assert.Equal(!all, s[1].Contains("StoreScene/pager/Recommend"));
+		Assert.Equal(!all, s[1].Contains("/pager/Recommend"));
 	}
 
 	[Fact]

@@ -69,6 +69,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static string persistentDataPath { get { return EngineHost.DataPath; } }
+		// Takes effect at the end of the frame (Runtime.Quit).
 		public static void Quit() { EngineHost.QuitRequested = true; }
 		// Builds the scene's root object at once (see Loader).
 		public static void LoadLevelAdditive(string name) { Loader.LoadScene(name); }

@@ -3,6 +3,7 @@
 // filled as a saved scene would fill them, plus the short table below for what a scene holds beyond that.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace UnityEngine
@@ -18,21 +19,29 @@ namespace UnityEngine
 		//   /Name+A+B   the field's object has a child Name holding A and B
 		//   ^other      the field's object sits under the object of the holder's field `other`
 		//   >Method     the field's scrollbar or button sends Method to the scene root
+		//   =X,Y        the field's object sits at local position (X, Y)
+		//   [W,H]       the object's BoxCollider is W by H (also as a part of /Name+A+B)
 		static readonly Dictionary<string, string> Table = new Dictionary<string, string>
 		{
-			// Scroll areas whose BoxCollider the lists resize.
-			{ "BuyPackageSceneHandler.scrollableArea", "+BoxCollider" },
-			{ "InProgressSceneHandler.scrollableArea", "+BoxCollider" },
-			{ "LevelSceneHandler.scrollableArea", "+BoxCollider" },
-			{ "PackageSceneHandler.scrollableArea", "+BoxCollider" },
-			{ "StoreSceneHandler.scrollableArea", "+BoxCollider" },
-			// The store's pager: its page "Recommend" shows a promoted pack and is a button; a press on it
-			// lets the finger page sideways. The pager and the scroll area each take the drag through their
-			// own tk2dUIItem, and the list's contents are the scroll area's content container.
-			{ "StoreSceneHandler.pager", "/Recommend+BoxCollider+tk2dUIItem+RecommendPackHandler" },
+			// Scroll areas: each list's contents are its area's content container; the area's origin is
+			// the top of the visible part, which its BoxCollider (resized by the list) measures, below a
+			// 3-unit title (the store's from the top of the screen).
+			{ "BuyPackageSceneHandler.scrollableArea", "+BoxCollider =0,7 [26,17]" },
+			{ "InProgressSceneHandler.scrollableArea", "+BoxCollider =0,7 [26,17]" },
+			{ "LevelSceneHandler.scrollableArea", "+BoxCollider =0,7 [26,17]" },
+			{ "PackageSceneHandler.scrollableArea", "+BoxCollider =0,7 [26,17]" },
+			{ "StoreSceneHandler.scrollableArea", "+BoxCollider =0,10 [26,20]" },
+			{ "BuyPackageSceneHandler.contents", "@scrollableArea.contentContainer" },
+			{ "InProgressSceneHandler.contents", "@scrollableArea.contentContainer" },
+			{ "LevelSceneHandler.contents", "@scrollableArea.contentContainer" },
+			{ "PackageSceneHandler.contents", "@scrollableArea.contentContainer" },
+			{ "StoreSceneHandler.contents", "@scrollableArea.contentContainer" },
+			// The store's pager heads its list (the 7.7 units the list leaves it): its page "Recommend"
+			// shows a promoted pack and is a button; a press on it lets the finger page sideways. The pager
+			// and the scroll area each take the drag through their own tk2dUIItem.
+			{ "StoreSceneHandler.pager", "/Recommend+BoxCollider+tk2dUIItem+RecommendPackHandler+[25,7.7] =0,-6 ^contents" },
 			{ "StoreSceneHandler.scrollableAreaXUiitem", "@pager" },
 			{ "StoreSceneHandler.scrollableAreaYUiitem", "@scrollableArea" },
-			{ "StoreSceneHandler.contents", "@scrollableArea.contentContainer" },
 			// Store and purchase: the offline icons and package 0's description block draw.
 			{ "RecommendPackHandler.wifi", "+tk2dSprite" }, { "MorePackageWidgetHandler.wifi", "+tk2dSprite" },
 			{ "MorePackagePreviewHandler.wifi", "+tk2dSprite" }, { "BuyPackageSceneHandler.description", "+tk2dSprite" },
@@ -80,6 +89,9 @@ namespace UnityEngine
 			{ "Loading.circle", "+tk2dSprite" },
 			{ "PackageHandler.lockObj", "+tk2dSprite" }, { "PackageHandler.wifi", "+tk2dSprite" },
 			{ "PackageHandler.perfect", "+tk2dSprite" }, { "PackageHandler.starRate", "+tk2dSprite" },
+			// Parts shown or hidden with their parent: the star rates' gauges and text.
+			{ "PackageHandler.gage", "^starRate" },
+			{ "LevelSceneHandler.gage", "^starRateObj" }, { "LevelSceneHandler.starRateText", "^starRateObj" },
 			{ "LevelWidgetHandler.wifi", "+tk2dSprite" },
 			{ "InProgressWidgetHandler.wifi", "+tk2dSprite" }, { "InProgressWidgetHandler.deleteBtn", "+tk2dSprite" },
 			{ "InProgressSceneHandler.editBtn", "+tk2dSprite" }, { "InProgressSceneHandler.deleteUI", "+tk2dSprite" },
@@ -90,7 +102,8 @@ namespace UnityEngine
 			{ "OptionSceneHandler.showTimeCheck", "+tk2dSprite" }, { "OptionSceneHandler.organizedScatterCheck", "+tk2dSprite" },
 			{ "IntroSceneHandler.playBtn", "+tk2dSprite" }, { "IntroSceneHandler.touchToStart", "+tk2dSprite" },
 			{ "LeftSideMenuOverlayHandler.pauseBtn", "+tk2dSprite" }, { "LeftSideMenuOverlayHandler.edgeBtn", "+tk2dSprite" },
-			{ "LeftSideMenuOverlayHandler.hintPreviewBtn", "+tk2dSprite" },
+			{ "LeftSideMenuOverlayHandler.hintPreviewBtn", "+tk2dSprite" }, { "LeftSideMenuOverlayHandler.optionBtn", "+tk2dSprite" },
+			{ "LeftSideMenuOverlayHandler.commingSoonBtn", "+tk2dSprite" }, { "LeftSideMenuOverlayHandler.scatterBtn", "+tk2dSprite" },
 		};
 
 		const int MaxDepth = 3;
@@ -279,7 +292,7 @@ namespace UnityEngine
 				var arr = Array.CreateInstance(el, n);
 				for (int i = 0; i < n; i++)
 				{
-					string name = f.Name + i;
+					string name = f.Name + "[" + i + "]";
 					object v = el == typeof(GameObject) ? NewChild(owner.transform, name)
 						: comp ? (object)MakeComponent(owner.transform, name, el, spec, depth, filled) : Blank(el, name);
 					arr.SetValue(v, i);
@@ -311,16 +324,27 @@ namespace UnityEngine
 		{
 			foreach (var tok in spec.Split(' '))
 			{
-				if (tok.StartsWith("+")) AddNamed(go, tok.Substring(1));
-				else if (tok.StartsWith("/"))
+				if (tok.StartsWith("/"))
 				{
 					var parts = tok.Substring(1).Split('+');
 					var child = NewChild(go.transform, parts[0]);
-					for (int i = 1; i < parts.Length; i++) AddNamed(child, parts[i]);
+					for (int i = 1; i < parts.Length; i++) ApplyToken(child, parts[i].StartsWith("[") ? parts[i] : "+" + parts[i]);
 					FillAll(child, depth + 1, filled);
 				}
+				else ApplyToken(go, tok);
 			}
 			FillAll(go, depth, filled);
+		}
+
+		// +Comp, [W,H] or =X,Y (see the table).
+		static void ApplyToken(GameObject go, string tok)
+		{
+			if (tok.StartsWith("+")) { AddNamed(go, tok.Substring(1)); return; }
+			if (!tok.StartsWith("[") && !tok.StartsWith("=")) return;
+			string[] xy = tok.Trim('[', ']', '=').Split(',');
+			var v = new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f);
+			if (tok.StartsWith("=")) go.transform.localPosition = v;
+			else go.GetComponent<BoxCollider>().size = new Vector3(v.x, v.y, 1f);
 		}
 
 		// Sets the component's sendMessageTarget and its SendMessageOn...MethodName field.

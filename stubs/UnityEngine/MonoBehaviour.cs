@@ -335,6 +335,17 @@ namespace UnityEngine
 			foreach (var p in pendingDestroy.ToArray())
 				if (p.Value <= Time.time + 1e-5f) { pendingDestroy.Remove(p); DestroyNow(p.Key); }
 			Input.EndFrame();
+			if (EngineHost.QuitRequested) Quit();
+		}
+
+		// Application.Quit takes effect at the end of the frame: the active objects get OnApplicationQuit,
+		// then every object is disabled (OnDisable) and destroyed.
+		static void Quit()
+		{
+			foreach (var go in Objects.ToArray())
+				go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
+			foreach (var go in Objects.ToArray())
+				if (go.transform.parent == null) DestroyNow(go);
 		}
 	}
 }

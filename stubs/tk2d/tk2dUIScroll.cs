@@ -10,34 +10,38 @@ public class tk2dUIScrollableArea : MonoBehaviour
 
 	Vector3 pressMouse;
 	float pressY;
+	bool dragging;
 
-	// A drag moves the content with the finger while this area's tk2dUIItem has isMove set (the
-	// game sets it once it knows the drag is vertical); letting go ends the drag.
+	// A drag moves the content with the finger. With a tk2dUIItem on this area (the store's) it does so
+	// while the item has isMove set (the game sets it once it knows the drag is vertical); without one,
+	// when the press falls in the visible part: the BoxCollider's size, from this area's origin down.
+	// Letting go ends the drag.
 	void Update()
 	{
 		tk2dUIItem item = GetComponent<tk2dUIItem>();
+		BoxCollider box = GetComponent<BoxCollider>();
+		Camera cam = Camera.main;
 		if (Input.GetMouseButtonDown(0))
 		{
 			pressMouse = Input.mousePosition;
 			pressY = contentContainer != null ? contentContainer.transform.localPosition.y : 0f;
+			Vector3 p = transform.InverseTransformPoint(cam.ScreenToWorldPoint(pressMouse));
+			dragging = item == null && Mathf.Abs(p.x) <= box.size.x / 2f && p.y <= 0f && p.y >= -box.size.y;
 		}
-		if (item == null || !item.isMove)
+		if (item != null ? !item.isMove : !dragging)
 			return;
 		if (Input.GetMouseButtonUp(0))
 		{
-			item.isMove = false;
+			if (item != null) item.isMove = false;
+			dragging = false;
 			return;
 		}
 		if (contentContainer == null || !Input.GetMouseButton(0))
 			return;
-		BoxCollider box = GetComponent<BoxCollider>();
-		float visible = box != null ? box.size.y : 0f;
-		Camera cam = Camera.main;
-		float moved = cam != null ? cam.ScreenToWorldPoint(Input.mousePosition).y - cam.ScreenToWorldPoint(pressMouse).y : 0f;
-		float y = pressY + moved;
-		y = Mathf.Clamp(y, 0f, Mathf.Max(0f, ContentLength - visible));
-		Vector3 p = contentContainer.transform.localPosition;
-		contentContainer.transform.localPosition = new Vector3(p.x, y, p.z);
+		float moved = cam.ScreenToWorldPoint(Input.mousePosition).y - cam.ScreenToWorldPoint(pressMouse).y;
+		float y = Mathf.Clamp(pressY + moved, 0f, Mathf.Max(0f, ContentLength - box.size.y));
+		Vector3 pos = contentContainer.transform.localPosition;
+		contentContainer.transform.localPosition = new Vector3(pos.x, y, pos.z);
 	}
 }
 
