@@ -18,6 +18,8 @@ public class RecommendPackHandler : MonoBehaviour
 	{
 		data = _data;
 
+		// A download still under way for the page's previous pack must not land on this one.
+		preview.StopAllCoroutines();
 		loading.Show();
 		wifi.SetActive(false);
 		preview.SetTextureByResource("widgetBG");

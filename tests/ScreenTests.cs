@@ -186,24 +186,24 @@ public class ScreenTests
 		string data = Player("Level_1_2", "{\"starCount\":2}");
 		string o = Run(ToPackages + "; PH#1; LW#1; CP OnClickStartPlay; wait 4; screen; "
 			+ Move + "; SM OnClickOption; screen; "
-			+ string.Join("", "ShowPuzzlePreview ShowTime ShowPieceShadow OrganizedScatter BGM Sound Piece4 Restore".Split(' ').Select(m => "OP OnClick" + m + "; ")) + "screen; "
-			+ "escape; PUZZLES; LW#2; CP OnClickStartPlay; wait 4; " + Move + "; screen", data);
+			+ string.Join("", "ShowPuzzlePreview ShowTime ShowPieceShadow OrganizedScatter Piece4 Restore".Split(' ').Select(m => "OP OnClick" + m + "; ")) + "wait 1; screen; "
+			+ "click RestorePopup OnClickOK; escape; PUZZLES; LW#2; CP OnClickStartPlay; wait 4; " + Move + "; screen", data);
 		string[] before = Screen(o, 1), options = Screen(o, 2), after = Screen(o, 3), next = Screen(o, 4);
 		Assert.Equal(5, Count(options, "Check sprite")); // all on but organized scatter
 		Assert.True(Has(options, "OptionScene/piece1 sprite piece_set_01"));
 		Assert.Equal(4, options.Count(l => Regex.IsMatch(l, "OptionScene/pieceShape. texture")));
-		// Each toggle flips and shows its check; the chosen shape is marked.
-		Assert.Equal("organizedScatterCheck", string.Join(",", after.Where(l => l.Contains("Check sprite")).Select(l => l.Split('/', ' ')[1])));
+		// Each toggle flips and shows its check (music and sound stay on); the chosen shape is marked.
+		Assert.Equal("bgmCheck,sfxCheck,organizedScatterCheck", string.Join(",", after.Where(l => l.Contains("Check sprite")).Select(l => l.Split('/', ' ')[1])));
 		Assert.True(Has(after, "OptionScene/piece4 sprite piece_set_01"));
-		// Restore fails here: no popup.
-		Assert.Contains("store: restore failed", o);
-		Assert.Equal("popups:", after[1].Trim());
-		// The next puzzle follows them (no preview, shadow, time, music; the 4th shape in its save).
+		// Restore with nothing bought is done, restores nothing and says so.
+		Assert.Contains("store: restore done, 0 restored", o);
+		Assert.Equal("popups: RestorePopup", after[1].Trim());
+		// The next puzzle follows them (no preview, shadow, time; the 4th shape in its save).
 		Assert.True(Has(before, "puzzles/preview texture"));
 		Assert.DoesNotContain(next, l => l.Contains("preview texture") || l.Contains("shadowGroup"));
 		Assert.True(Has(next, "timer text \"\""));
-		Assert.DoesNotContain("play play_bgm", o.Substring(o.IndexOf("PIECE.SET")));
 		string prefs = Prefs(data);
+		Assert.DoesNotContain("wallet_inventory", prefs);
 		byte[] save = Convert.FromBase64String(Regex.Match(prefs, "\"1_1_Save\": \"([^\"]+)\"").Groups[1].Value);
 		Assert.Equal(3, BitConverter.ToInt16(save, 3));
 

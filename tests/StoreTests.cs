@@ -125,6 +125,15 @@ public class StoreTests
 		Assert.DoesNotContain("Premium Edition", s[1]);
 		Assert.StartsWith("ChoosePlayScene", s[2]);
 		Assert.Contains("btnTextUp text \"Play\"", s[2]);
+
+		// The store keeps what was bought: with the wallet cleared, Options' Restore gives it back.
+		GameHost.SetPrefs(data, "wallet_inventory", "[]");
+		output = Run("wait 1; click LeftSideMenuOverlay OnClickOption; click OptionScene OnClickRestore; wait 1; screen; "
+			+ "click RestorePopup OnClickOK; escape; " + ToPackages + "screen", data);
+		s = Screens(output);
+		Assert.Contains("store: restore done, 1 restored", output);
+		Assert.Contains("popups: RestorePopup", s[0]);
+		Assert.Contains("packageName text \"Premium Edition\"", s[1]);
 	}
 
 	[Fact]

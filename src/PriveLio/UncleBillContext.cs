@@ -65,7 +65,8 @@ namespace PriveLio
 		}
 	}
 
-	// An item the wallet holds, `count` of it (a negative count: unlimited).
+	// An item the wallet holds, `count` of it (a negative count: unlimited); consumable as the catalog
+	// says of its id.
 	public class InventoryItem
 	{
 		public string id;
@@ -75,6 +76,8 @@ namespace PriveLio
 		public InventoryItem(string id)
 		{
 			this.id = id;
+			InventoryItem entry = Context.UncleBill == null ? null : Context.UncleBill.GetInventoryItemByID(id);
+			consumable = entry != null && entry.consumable;
 		}
 
 		public bool IsInfinite

@@ -1,7 +1,10 @@
 // Stands in for the platform's billing and store page (PriveLio.StoreService). Purchases answer
-// unpaid, unless a test sets PayForTests: then a purchase is paid, the wallet gains the item and is
-// saved before the callback, and a restore succeeds. Like a store, it answers half a second later.
+// unpaid, unless a test sets PayForTests: then a purchase is paid, the store keeps it (a file of its
+// own in the data folder, apart from the game's data) and the wallet gains the item and is saved
+// before the callback. A restore gives back into the wallet what was paid for and is done. Like a
+// store, it answers half a second later.
 using System;
+using System.IO;
 using UnityEngine;
 
 namespace PriveLio
@@ -11,13 +14,16 @@ namespace PriveLio
 		// Only tests set this.
 		public static bool PayForTests;
 
+		// The account's purchases: one shop item id a line.
+		static string Purchases { get { return Path.Combine(Application.persistentDataPath, "store_purchases.txt"); } }
+
 		public static void ProcessBuyItem(ShopItem item, Action<bool> callback)
 		{
-			string id = item != null ? item.id : "(none)";
-			bool paid = PayForTests && item != null;
-			Debug.Log("store: buy " + id + (paid ? " paid" : " not paid"));
+			bool paid = PayForTests;
+			Debug.Log("store: buy " + item.id + (paid ? " paid" : " not paid"));
 			if (paid)
 			{
+				File.AppendAllText(Purchases, item.id + "\n");
 				Wallet.Instance.Gain(item, "iap");
 				Wallet.Instance.Save();
 			}
@@ -26,9 +32,20 @@ namespace PriveLio
 
 		public static void ProcessRestoreAllPurchases(Action<bool> callback)
 		{
-			bool done = PayForTests;
-			Debug.Log("store: restore " + (done ? "done" : "failed"));
-			Later(() => callback(done));
+			Later(() => {
+				int restored = 0;
+				foreach (string id in File.Exists(Purchases) ? File.ReadAllLines(Purchases) : new string[0])
+				{
+					if (Wallet.GetItemCount(id) > 0)
+						continue;
+					Wallet.Instance.Gain(Context.UncleBill.GetShopItemByID(id), "restore");
+					restored++;
+				}
+				if (restored > 0)
+					Wallet.Instance.Save();
+				Debug.Log("store: restore done, " + restored + " restored");
+				callback(true);
+			});
 		}
 
 		static void Later(Action answer)

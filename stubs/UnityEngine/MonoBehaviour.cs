@@ -13,6 +13,7 @@ namespace UnityEngine
 		internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
+		public void StopAllCoroutines() { Runtime.StopCoroutines(this, c => true); }
 	}
 
 	public class YieldInstruction { }
