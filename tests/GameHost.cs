@@ -46,6 +46,28 @@ static class GameHost
 		return new HostRunner(settings);
 	}
 
+	/// <summary>
+	/// Buys these items (packs' iap ids) in a launch in this process, as a player does: store, the pack's tile,
+	/// Buy, with the billing stand-in paid by this test's own call, then OK. The game is left at the package list.
+	/// </summary>
+	public static HostRunner Buy(string data, params string[] iaps)
+	{
+		HostRunner host = InProcess("--data", data);
+		host.Run("click IntroScene OnClickPlay");
+		foreach (string iap in iaps) {
+			var unowned = DataContainer<Data.Root>.Data.packages.Where(p => p.iap != null && PriveLio.Wallet.GetItemCount(p.iap) <= 0).ToList();
+			host.Run("wait 1");
+			host.Run("click PackageScene OnClickStore");
+			host.Run("click MorePackageWidgetHandler(Clone)#" + (unowned.FindIndex(p => p.iap == iap) + 1) + " OnClickSelf");
+			PriveLio.StoreService.PayForTests = true;
+			try { host.Run("click BuyPackageScene OnBuy"); }
+			finally { PriveLio.StoreService.PayForTests = false; }
+			host.Run("wait 1");
+			host.Run("click FinishPurchasePopup OnClickOK");
+		}
+		return host;
+	}
+
 	/// <summary>Launches the game with these settings, feeds it the commands and returns all it printed.</summary>
 	public static string Run(string commands, params string[] settings)
 	{

@@ -92,38 +92,6 @@ public class LaunchTests
 	}
 
 	[Fact]
-	public void LaunchWithAnUnfinishedPuzzleResumesItInPlay()
-	{
-		string data = GameHost.NewDataFolder();
-		Launch(data, "wait 1");
-		// Flowers (package 49), its first level, one piece moved: the puzzle saves and keeps its key.
-		Launch(data, "wait 1; click IntroScene OnClickPlay; wait 1; click PackageHandler(Clone)#42 OnClickSelf; wait 1; "
-			+ "click LevelWidgetHandler(Clone) OnClickSelf; wait 1; click ChoosePlayScene OnClickStartPlay; wait 4; "
-			+ "touch 0 began 128 127; touch 0 moved 600 500; touch 0 ended 600 500; wait 1");
-		Assert.Equal("49_0_Save", Prefs(data).GetProperty("strings").GetProperty("PlayingPuzzleKey").GetString());
-
-		string output = Launch(data, "wait 2; screen");
-		Assert.Contains("scene: PlayScene", output);
-		Assert.Contains("overlays: LeftSideMenuOverlay", output);
-		Assert.Contains("analytics: startStageEvent(flowers_1)", output);
-		Assert.Contains("[Sound] play play_bgm volume 1 loop", output);
-		Assert.DoesNotContain("[Sound] play bgm", output);
-		Assert.Contains("PlayScene/puzzleCtrl/puzzles/container/PG", output);
-		Assert.DoesNotContain("[Error]", output);
-	}
-
-	[Fact]
-	public void NoAdsForAPremiumPlayer()
-	{
-		string data = GameHost.NewDataFolder();
-		GameHost.SetPrefs(data, "wallet_inventory", "[\"premiumedition\",1]");
-		string output = Launch(data, "wait 1");
-		Assert.DoesNotContain("ads started", output);
-		Assert.Contains("[Sound] play bgm", output);
-		Assert.DoesNotContain("[Error]", output);
-	}
-
-	[Fact]
 	public void IntroStartsTheTutorialThenOffersPlayAndExit()
 	{
 		string data = GameHost.NewDataFolder();

@@ -142,7 +142,10 @@ public class PlayTests
 
 		string[] again = Run(data, "wait 6; screen; d 831 661 300 300; screen; click PlayScene OnClickRetry; wait 1; click ChoosePlayScene OnClickStartPlay; screen; "
 			+ "click ContinuePopup OnClickContinue; wait 6; screen; click PlayScene OnClickRetry; wait 1; click ChoosePlayScene OnClickStartPlay; click ContinuePopup OnClickStartNew; wait 6; screen");
-		Assert.Contains("scene: PlayScene", again[1]);
+		Assert.Contains("scene: PlayScene", again[1]);                 // resumed at launch, with the play music
+		Assert.Contains("analytics: startStageEvent(flowers_1)", again[0]);
+		Assert.Contains("[Sound] play play_bgm volume 1 loop", again[0]);
+		Assert.DoesNotContain("[Sound] play bgm", again[0]);
 		Assert.Equal(left, Pieces(again[1]));                          // groups where they were
 		Assert.Equal(left, Pieces(again[2]));                          // the placed piece stays fixed
 		Assert.Contains("popups: ContinuePopup", again[3]);

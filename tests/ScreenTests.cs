@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 // The package list, level list, choose play, in progress, options and popups, run from the start.
+[Collection("engine in process")]   // some buy packs in this process
 public class ScreenTests
 {
 	// The first launch plays the tutorial; Puzzles leads on to the package list.
@@ -56,9 +58,11 @@ public class ScreenTests
 	{
 		string day = DateTime.Now.Day.ToString();
 		string server = GameHost.Server("autumn_p0:p0", "daily_" + day + "_preview:" + day + "_preview", "daily_" + day + ":" + day);
-		string data = Player("wallet_inventory", "[\"pack_castles\",1,\"pack_oceans\",1]",
-			"Package_3", "{\"boughtDate\":\"2026/01/02\",\"isPlayed\":true}",
-			"Package_8", "{\"boughtDate\":\"2026/03/04\"}");
+		string data = Player();
+		// Castles bought and opened once, Oceans bought a second later (the bought dates count seconds).
+		GameHost.Buy(data, "pack_castles").Run("click PackageHandler(Clone)#3 OnClickSelf");
+		Thread.Sleep(1000);
+		GameHost.Buy(data, "pack_oceans");
 		string o = Run("wait 1; click IntroScene OnClickPlay; screen; wait 1; screen; mouse down 960 100; mouse drag 960 1000; mouse up 960 1000; screen", data, "--server", server);
 		Assert.True(Has(Screen(o, 1), "PH/loading/circle")); // a spinner while the pictures download
 		string[] list = Screen(o, 2);
@@ -127,11 +131,13 @@ public class ScreenTests
 	}
 
 	[Theory]
-	[InlineData("", 54, "Upgrade", "BuyPackageScene")]
-	[InlineData("[\"premiumedition\",1]", 55, "Play", "ErrorPopup")]
-	public void OwnPhotoNeedsPremiumAndAPhoto(string wallet, int cameraTile, string button, string onPlay)
+	[InlineData(false, 54, "Upgrade", "BuyPackageScene")]
+	[InlineData(true, 55, "Play", "ErrorPopup")]
+	public void OwnPhotoNeedsPremiumAndAPhoto(bool premium, int cameraTile, string button, string onPlay)
 	{
-		string data = Player("wallet_inventory", wallet);
+		string data = Player();
+		if (premium)
+			GameHost.Buy(data, "premiumedition");
 		string photo = Path.Combine(AppContext.BaseDirectory, GameHost.Png);
 		// The camera tile is the last; the premium edition, once bought, has a tile.
 		string o = Run(ToPackages + "; PH#" + cameraTile + "; screen; CP OnClickStartPlay; screen; escape; "
@@ -139,7 +145,7 @@ public class ScreenTests
 		Assert.True(Has(Screen(o, 1), "btnTextUp text \"" + button + "\""));
 		Assert.True(Has(Screen(o, 1), "choosePhotoText"));
 		Assert.True(Scene(o, 2) == onPlay || Popup(o, 2).Contains(onPlay));
-		if (wallet.Length > 0) {
+		if (premium) {
 			Assert.Contains("info text \"Choose a photo first.\"", o);
 			Assert.Contains("native: album gives " + photo, o);
 			Assert.Equal("PlayScene", Scene(o, 3));

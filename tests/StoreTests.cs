@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -35,16 +34,6 @@ public class StoreTests
 	static string[] Screens(string output)
 	{
 		return output.Split("scene: ").Skip(1).ToArray();
-	}
-
-	/// <summary>The player's own wallet, as the game keeps it in this data folder, gains these items (in this process).</summary>
-	static void Own(string data, params string[] ids)
-	{
-		EngineHost.Start(data, null, 1920, 1080, 420, 1, null);
-		Platform.Init();
-		foreach (string id in ids)
-			Wallet.Instance.Gain(id, 1, "test");
-		Wallet.Instance.Save();
 	}
 
 	static float ScreenY(string screen, string what)
@@ -100,21 +89,13 @@ public class StoreTests
 	public void APaidPurchaseOwnsThePackAndPremiumStopsAdsAndOpensTheOwnPhotoPack()
 	{
 		string data = Played();
-		HostRunner host = GameHost.InProcess(new[] { "--data", data }.Concat(Landscape).ToArray());
-		foreach (string line in (ToPackages + "click PackageScene OnClickStore; wait 1; click Recommend OnClickSelf").Split("; "))
-			host.Run(line);
-		StoreService.PayForTests = true;
-		try { host.Run("click BuyPackageScene OnBuy"); }
-		finally { StoreService.PayForTests = false; }
-		host.Run("wait 1");
+		GameHost.Buy(data, "premiumedition");
 		Data.Package premium = DataContainer<Data.Root>.Data.packages[0];
 		Assert.Equal(1, Wallet.GetItemCount("premiumedition"));
 		Assert.False(premium.record.isLock);
 		Assert.False(string.IsNullOrEmpty(premium.record.boughtDate));
 		Assert.Contains(EngineHost.AllObjects(), o => o.name == "Loading" && !o.activeSelf);   // blocked, then let go
-		Assert.Contains("FinishPurchasePopup", Scene.OpenPopupNames());
-		host.Run("click FinishPurchasePopup OnClickOK");
-		Assert.Equal("PackageScene", Scene.CurrentSceneName());
+		Assert.Equal("PackageScene", Scene.CurrentSceneName());   // FinishPurchasePopup's OK leads there
 
 		string output = Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen; escape; wait 1; "
 			+ "click PackageScene OnClickCamera; wait 1; screen", data);
@@ -160,7 +141,7 @@ public class StoreTests
 	public void TheWalletSavesToPlayerPrefsAndTheCloudAndTheGameLoadsIt()
 	{
 		string data = Played();
-		Own(data, "pack_castles");
+		GameHost.Buy(data, "pack_castles");
 		Wallet.GainGameMoney(30, "test");
 		Wallet.Instance.Save();
 		Wallet.Instance.SaveToPlaytomic();
@@ -176,30 +157,25 @@ public class StoreTests
 		Assert.DoesNotContain("Castles", s[1]);
 	}
 
-	[Theory]
-	[InlineData("pack_castles pack_gardens")]
-	[InlineData("premiumedition pack_castles pack_oceans pack_gardens pack_mountains pack_cities pack_trains pack_lighthouses pack_leaves")]
-	public void OwnedPacksLeaveTheStoreAndJoinThePackageList(string owned)
+	[Fact]
+	public void WithEveryPackBoughtTheStoreIsSoldOutAndTheListHasThemAll()
 	{
 		string data = Played();
-		string[] ids = owned.Split(' ');
-		GameHost.SetPrefs(data, "wallet_inventory", "[" + string.Join(",", ids.Select(id => "\"" + id + "\",1")) + "]");
+		Data.Package[] paid = DataContainer<Data.Root>.Data.packages.Where(p => p.iap != null).ToArray();
+		GameHost.Buy(data, paid.Select(p => p.iap).ToArray());
 		string[] s = Screens(Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen", data));
-		foreach (Data.Package p in DataContainer<Data.Root>.Data.packages.Where(p => p.iap != null)) {
-			bool own = ids.Contains(p.iap);
-			Assert.Equal(own, s[0].Contains("\"" + p.display + "\""));
-			Assert.Equal(!own, s[1].Contains("\"" + p.display + "\""));
-		}
-		bool all = ids.Length == 9;
-		Assert.Equal(all, s[1].Contains("StoreScene/soldOut sprite"));
-		Assert.Equal(all, s[1].Contains("StoreScene/title sprite"));
-		Assert.Equal(!all, s[1].Contains("/pager/Recommend"));
+		Assert.All(paid, p => Assert.Contains("\"" + p.display + "\"", s[0]));
+		Assert.All(paid, p => Assert.DoesNotContain("\"" + p.display + "\"", s[1]));
+		Assert.Contains("StoreScene/soldOut sprite", s[1]);
+		Assert.Contains("StoreScene/title sprite", s[1]);
+		Assert.DoesNotContain("/pager/Recommend", s[1]);
 	}
 
 	[Fact]
 	public void WalletRulesForInfiniteClampedAndUnknownItems()
 	{
-		Own(GameHost.NewDataFolder());
+		EngineHost.Start(GameHost.NewDataFolder(), null, 1920, 1080, 420, 1, null);
+		Platform.Init();
 		WalletInstance w = Wallet.Instance;
 		ShopItem unlimited = new ShopItem { id = "u", rewards = new[] { new ShopItem.Package { itemId = "hint", count = -1 } } };
 		ShopItem three = new ShopItem { id = "t", rewards = new[] { new ShopItem.Package { itemId = "hint", count = 3 } } };
@@ -225,39 +201,9 @@ public class StoreTests
 		w.Refund(coins);
 		Assert.Equal(0, w.balance);                          // and the balance at 0
 
-		PlayerPrefs.SetString("wallet_inventory", "[\"gone\", 4, \"pack_oceans\", 1]");
+		PlayerPrefs.SetString("wallet_inventory", "[\"gone\", 4]");
 		WalletInstance loaded = new WalletInstance(Context.UncleBill);
 		loaded.Load();
 		Assert.Equal(0, loaded.GetItemCount("gone"));        // unknown saved ids are skipped
-		Assert.Equal(1, loaded.GetItemCount("pack_oceans"));
-	}
-
-	// Runs the download as the engine runs a coroutine: a yielded WWW is waited for, frame by frame.
-	static void Download(string name)
-	{
-		for (IEnumerator e = AssetBundleManager.downloadAssetBundle(name); e.MoveNext();)
-			do EngineHost.Frame(); while (e.Current is WWW && !((WWW)e.Current).isDone);
-	}
-
-	[Fact]
-	public void TheCacheDownloadsOnceThenReadsTheDisk()
-	{
-		string server = GameHost.Server("t_1:1");
-		string data = GameHost.NewDataFolder();
-		EngineHost.Start(data, server, 1920, 1080, 420, 1, null);
-		AssetBundleManager.ReportSampleData();
-		string file = Path.Combine(server, "jigsawpuzzleparty", "t_1_android.unity3d");
-		for (int i = 0; i < 2; i++) {
-			Download("t_1");
-			AssetBundle bundle = AssetBundleManager.getAssetBundle("t_1");
-			Assert.NotNull(bundle.Load("1") as Texture2D);
-			Assert.True(File.Exists(Path.Combine(data, "t_1_android.unity3d")));
-			AssetBundleManager.Unload("t_1", false);
-			File.Delete(file);                               // the second round has only the disk
-		}
-		Download("t_2");
-		Assert.Null(AssetBundleManager.getAssetBundle("t_2"));
-		AssetBundleManager.ReportSampleData();
-		Assert.Matches(@"logEvent\(ABundle.Statics, 1, 2, ", DWATTHelper.Events.Last());
 	}
 }

@@ -7,14 +7,6 @@ namespace PriveLio
 	/// </summary>
 	public static class BMTool
 	{
-		// Screen.dpi is 0 when the device does not report it; 160 is the usual baseline density.
-		const float DefaultDpi = 160f;
-
-		static float Dpi()
-		{
-			return Screen.dpi > 0f ? Screen.dpi : DefaultDpi;
-		}
-
 		/// <summary>
 		/// A tablet is a screen whose diagonal is 7 inches or more.
 		/// </summary>
@@ -22,7 +14,7 @@ namespace PriveLio
 		{
 			float w = Screen.width;
 			float h = Screen.height;
-			float inches = Mathf.Sqrt(w * w + h * h) / Dpi();
+			float inches = Mathf.Sqrt(w * w + h * h) / Screen.dpi;
 			return inches >= 7f;
 		}
 
@@ -41,7 +33,7 @@ namespace PriveLio
 		/// </summary>
 		public static float ConvertMillimeterToWorldLength(Camera cam, float mm)
 		{
-			return ConvertPixelToWorldLength(cam, mm * Dpi() / 25.4f);
+			return ConvertPixelToWorldLength(cam, mm * Screen.dpi / 25.4f);
 		}
 
 		/// <summary>

@@ -52,8 +52,6 @@ namespace UnityEngine
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == par) return;
-			for (var t = p; t != null; t = t.par)
-				if (t == this) { Debug.LogError("SetParent: a transform cannot be its own ancestor"); return; }
 			bool was = gameObject.activeInHierarchy;
 			Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
 			if (par != null) par.children.Remove(this);

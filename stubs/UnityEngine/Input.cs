@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary, Ended }
 
 	public enum KeyCode
 	{
@@ -43,7 +43,7 @@ namespace UnityEngine
 			{
 				var t = touchList[0];
 				mousePos = new Vector3(t.position.x, t.position.y, 0);
-				mouseState = t.phase == TouchPhase.Began ? 1 : t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled ? 3 : 2;
+				mouseState = t.phase == TouchPhase.Began ? 1 : t.phase == TouchPhase.Ended ? 3 : 2;
 			}
 		}
 		// state: 0 none, 1 down, 2 held, 3 up. Down turns into held, and up into none, after the frame.

@@ -182,7 +182,7 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly || f.IsLiteral) continue;
 					if (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField)) == null) continue;
-					if (f.GetCustomAttribute(typeof(HideInInspector)) != null || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					yield return f;
 				}
 		}
@@ -245,7 +245,7 @@ namespace UnityEngine
 		static bool IsAsset(Type t)
 		{
 			return t == typeof(Material) || t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Shader)
-				|| t == typeof(Mesh) || t == typeof(AudioClip) || t == typeof(Font) || t == typeof(TextAsset);
+				|| t == typeof(Mesh) || t == typeof(AudioClip) || t == typeof(TextAsset);
 		}
 		static Object Blank(Type t, string name)
 		{
@@ -254,7 +254,6 @@ namespace UnityEngine
 			if (t == typeof(Shader)) return Shader.Find(name);
 			if (t == typeof(Mesh)) return new Mesh { name = name };
 			if (t == typeof(AudioClip)) return new AudioClip { name = name };
-			if (t == typeof(Font)) return new Font { name = name };
 			return new TextAsset { name = name };
 		}
 

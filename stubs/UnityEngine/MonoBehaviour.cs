@@ -73,22 +73,13 @@ namespace UnityEngine
 		}
 
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
-		// A type by its short or full name in any loaded assembly (for the other stand-ins' and the game's types).
+		// A type by its short or full name (the game and the stand-ins are one assembly).
 		internal static Type FindType(string name)
 		{
 			Type t;
-			if (types.TryGetValue(name, out t) && t != null) return t;
-			t = null;
-			var asms = new List<Assembly> { typeof(Runtime).Assembly };
-			asms.AddRange(AppDomain.CurrentDomain.GetAssemblies());
-			foreach (var asm in asms)
-			{
-				Type[] all;
-				try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types; }
-				foreach (var x in all)
-					if (x != null && (x.Name == name || x.FullName == name) && !x.IsNested) { t = x; break; }
-				if (t != null) break;
-			}
+			if (types.TryGetValue(name, out t)) return t;
+			foreach (var x in typeof(Runtime).Assembly.GetTypes())
+				if ((x.Name == name || x.FullName == name) && !x.IsNested) { t = x; break; }
 			types[name] = t;
 			return t;
 		}
@@ -116,7 +107,6 @@ namespace UnityEngine
 				return r;
 			}
 			catch (TargetInvocationException ex) { LogException(ex.InnerException ?? ex); }
-			catch (ArgumentException ex) { Debug.LogError("Failed to call " + m.Name + ": " + ex.Message); }
 			return null;
 		}
 		internal static void Call(MonoBehaviour mb, string name)

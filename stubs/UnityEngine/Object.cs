@@ -36,39 +36,22 @@ namespace UnityEngine
 			Runtime.QueueDestroy(obj, Time.time + t);
 		}
 
-		// A prefab made by the loader is built again; a scene object gets a fresh object with the same
-		// component types; assets are copied member by member.
+		// A prefab made by the loader is built again; assets are copied member by member.
 		public static Object Instantiate(Object original)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			var go = original as GameObject;
-			if (go != null) return InstantiateGameObject(go);
-			var comp = original as Component;
-			if (comp != null) return InstantiateGameObject(comp.gameObject).GetComponent(comp.GetType());
+			if (go != null)
+			{
+				var made = Loader.BuildPrefab(go.prefabType, true);
+				made.name = go.name + "(Clone)";
+				return made;
+			}
 			var copy = (Object)original.MemberwiseClone();
 			copy.destroyed = false;
 			copy.instanceId = nextId++;
 			copy.name = original.name + "(Clone)";
 			return copy;
-		}
-		static GameObject InstantiateGameObject(GameObject original)
-		{
-			if (original.prefabType != null)
-			{
-				var made = Loader.BuildPrefab(original.prefabType, true);
-				made.name = original.name + "(Clone)";
-				return made;
-			}
-			var go = new GameObject(original.name + "(Clone)");
-			go.SetActive(false);
-			go.tag = original.tag;
-			go.transform.localPosition = original.transform.localPosition;
-			go.transform.localRotation = original.transform.localRotation;
-			go.transform.localScale = original.transform.localScale;
-			foreach (var c in original.GetComponents<Component>())
-				if (!(c is Transform) && go.GetComponent(c.GetType()) == null) go.AddComponent(c.GetType());
-			go.SetActive(original.activeSelf);
-			return go;
 		}
 
 		public static Object FindObjectOfType(Type type)
@@ -100,8 +83,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
 
 	// AddComponent adds the required components first.
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

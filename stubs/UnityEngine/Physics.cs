@@ -1,4 +1,4 @@
-// Stands in for the Unity engine's physics queries: Collider, BoxCollider, RaycastHit and Physics.RaycastAll/Raycast
+// Stands in for the Unity engine's physics queries: Collider, BoxCollider, RaycastHit and Physics.RaycastAll
 // against enabled box colliders on active objects.
 using System;
 using System.Collections.Generic;
@@ -56,18 +56,14 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-
 		// Hits sorted nearest first.
 		public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, float.PositiveInfinity); }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance) { return RaycastAll(ray, distance, DefaultRaycastLayers); }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
+		public static RaycastHit[] RaycastAll(Ray ray, float distance)
 		{
 			var hits = new List<RaycastHit>();
 			foreach (var go in Runtime.Objects.ToArray())
 			{
 				if (go.destroyed || !go.activeInHierarchy) continue;
-				if (layerMask != DefaultRaycastLayers && ((1 << go.layer) & layerMask) == 0) continue;
 				foreach (var c in go.components)
 				{
 					var col = c as Collider;

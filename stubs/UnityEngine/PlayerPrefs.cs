@@ -1,5 +1,4 @@
 // Stands in for the Unity engine's PlayerPrefs: kept in <DataPath>/PlayerPrefs.json, written at every change.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -23,9 +22,7 @@ namespace UnityEngine
 			get
 			{
 				if (store != null) return store;
-				try { store = File.Exists(FilePath) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(FilePath)) : null; }
-				catch (Exception e) { Debug.LogError("PlayerPrefs: cannot read " + FilePath + ": " + e.Message); }
-				return store = store ?? new Store();
+				return store = File.Exists(FilePath) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(FilePath)) : new Store();
 			}
 		}
 		public static void Save()

@@ -1,6 +1,6 @@
 // Stands in for the Unity engine's rendering types as plain data (nothing is drawn): Camera (orthographic),
-// Mesh, Texture, Texture2D, RenderTexture, Material, Shader, Renderer, MeshRenderer, MeshFilter, TextMesh, Font,
-// AudioSource (logs what would sound), AudioClip, AudioListener.
+// Mesh, Texture, Texture2D, RenderTexture, Material, Shader, Renderer, MeshRenderer, MeshFilter, TextMesh,
+// AudioSource (logs what would sound), AudioClip.
 using System;
 using System.Collections.Generic;
 
@@ -83,21 +83,15 @@ namespace UnityEngine
 		public virtual int height { get { return h; } set { h = value; } }
 	}
 
-	// Keeps width, height and name; pixels are stored only once set.
+	// Keeps width, height and name; pixels are not kept (nothing is drawn).
 	public sealed class Texture2D : Texture
 	{
-		Color[] pixels;
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			w = width; h = height;
 		}
-		Color[] Store() { if (pixels == null || pixels.Length != w * h) pixels = new Color[Math.Max(0, w * h)]; return pixels; }
-		public void SetPixel(int x, int y, Color c)
-		{
-			if (x < 0 || y < 0 || x >= w || y >= h) return;
-			Store()[y * w + x] = c;
-		}
+		public void SetPixel(int x, int y, Color c) { }
 		public void Apply() { }
 		// Copies nothing: the stand-in renders nothing.
 		public void ReadPixels(Rect source, int destX, int destY) { }
@@ -106,7 +100,7 @@ namespace UnityEngine
 		{
 			int iw, ih;
 			if (!ImageSize(data, out iw, out ih)) return false;
-			w = iw; h = ih; pixels = null;
+			w = iw; h = ih;
 			return true;
 		}
 		internal static bool ImageSize(byte[] d, out int width, out int height)
@@ -167,14 +161,12 @@ namespace UnityEngine
 		public Vector2 mainTextureScale = Vector2.one;
 		public Vector2 mainTextureOffset = Vector2.zero;
 		public Color color = Color.white;
-		readonly Dictionary<string, object> props = new Dictionary<string, object>();
 		public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
 		public Material(Material source)
 		{
 			name = source.name;
 			shader = source.shader; mainTexture = source.mainTexture; mainTextureScale = source.mainTextureScale;
 			mainTextureOffset = source.mainTextureOffset; color = source.color;
-			foreach (var kv in source.props) props[kv.Key] = kv.Value;
 		}
 	}
 
@@ -239,8 +231,6 @@ namespace UnityEngine
 		bool own;
 	}
 
-	public sealed class Font : Object { }
-
 	public sealed class TextMesh : Component
 	{
 		public string text = "";
@@ -257,7 +247,6 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
 		bool playing;
 		public bool isPlaying
