@@ -81,6 +81,7 @@ public static class AssetBundleManager
                 {
                     if (www.error != null) {
                         Debug.LogError("AssetBundleManager error on " + path + " : " + www.error);
+                        www.Dispose();
                     }
                     else
                     {

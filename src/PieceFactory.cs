@@ -94,9 +94,9 @@ public static class PieceFactory
         for (int i = 0; i < path.Length; i++)
         {
             // The path is closed and its last point repeats the first, so the point before index 0
-            // is taken from Length - 2, not Length - 1.
+            // is taken from Length - 2, not Length - 1, and the point after the last from 1, not 0.
             int iprev = (i == 0) ? path.Length - 2 : i - 1;
-            int inext = (i == path.Length - 1) ? 0 : i + 1;
+            int inext = (i == path.Length - 1) ? 1 : i + 1;
 
             Vector3 dir1 = (path[i] - path[iprev]);
             Vector3 dir2 = (path[inext] - path[i]);

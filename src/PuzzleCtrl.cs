@@ -135,10 +135,11 @@ public class PuzzleCtrl : MonoBehaviour
 
 	void OnDisable()
 	{
-		if (!IsComplete() && isStart)
+		if (!IsComplete() && isStart && !isPaused)
 		{
 			// Adds this run's seconds to the stored time. Must run before isStart is cleared, and
-			// is skipped once complete, since completion resets playTime to 0.
+			// is skipped once complete, since completion resets playTime to 0, and while paused,
+			// since pausing banked them.
 			DataContainer.Data.currentLevel.record.playTime += (int)(Time.realtimeSinceStartup - startTime);
 			DataContainer.Data.currentLevel.SaveContext();
 		}
@@ -203,7 +204,8 @@ public class PuzzleCtrl : MonoBehaviour
 			pausedUI.SetActive(true);
 
 			// Pausing banks the elapsed seconds and saves, so a quit while paused keeps the time.
-			DataContainer.Data.currentLevel.record.playTime += (int)(Time.realtimeSinceStartup - startTime);
+			if (isStart)
+				DataContainer.Data.currentLevel.record.playTime += (int)(Time.realtimeSinceStartup - startTime);
 			DataContainer.Data.currentLevel.SaveContext();
 		}
 
@@ -1379,6 +1381,8 @@ public class PuzzleCtrl : MonoBehaviour
 		AssetBundle assetBundle = AssetBundleManager.getAssetBundle(packageName);
 
 		SetAnswerTexture(assetBundle, packageName);
+		if (assetBundle == null)
+			yield break;
 
 		if (isBySaveData)
 		{

@@ -62,6 +62,7 @@ public static class ResourceManager
 
             Debug.Log("getting photo is failed : " + www.error);
         }
+        www.Dispose();
     }
 
     static Texture2D LoadTexture(string resourceName)

@@ -157,12 +157,11 @@ struct TouchInfo {
 		if (noPieceTouches.Length == 1) {
 			// single finger
 			TouchInfo t = noPieceTouches[0];
-			// On the first frame of a pan, the board's position and the finger's start are
-			// captured so the offset is relative to this moment.
+			// On the first frame of a pan, the board's position less the finger's offset so far is
+			// captured, since t is a copy, so the pan is relative to this moment.
 			if (!singleFinger) {
-				singleFingerOffset = board.localPosition;
+				singleFingerOffset = (Vector2)board.localPosition - t.Offset;
 				singleFinger = true;
-				t.ResetWorldPosToCurrent();
 			}
 			
 			if (t.touch.phase == TouchPhase.Moved) {

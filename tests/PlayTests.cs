@@ -132,11 +132,12 @@ public class PlayTests
 	{
 		string data = GameHost.NewDataFolder();
 		string[] first = Run(data, TutorialPhone + "click ChoosePlayScene OnClickStar1; click ChoosePlayScene OnClickRotate; click ChoosePlayScene OnClickStartPlay; wait 6; "
-			+ "screen; click RotateInfoPopup OnClickOK; d 290 775 1235 815; d 236 613 960 540; d 1231 811 831 661; wait 1; screen; wait 20; escape; click ExitPopup OnClickYes");
+			+ "screen; click RotateInfoPopup OnClickOK; wait 30; click LeftSideMenuOverlay OnClickPause; click LeftSideMenuOverlay OnClickPause; "
+			+ "d 290 775 1235 815; d 236 613 960 540; d 1231 811 831 661; wait 1; screen; wait 20; click LeftSideMenuOverlay OnClickPause; wait 30; escape; click ExitPopup OnClickYes");
 		Assert.Contains("popups: RotateInfoPopup", first[1]);
 		string[] left = Pieces(first[2]);
 		Assert.Equal(16, left.Length);
-		// Quitting from the exit popup banks the run's play time and ends the stage.
+		// A pause before the first move banks nothing; quitting from the exit popup while paused banks the time up to the pause and ends the stage.
 		Assert.Contains("analytics: endStageEvent(False", first[2]);
 		Assert.Matches("playTime\":2\\d,", Prefs(data)["Level_49_0"]);
 
@@ -276,6 +277,21 @@ public class PlayTests
 		Assert.Contains("\"starCount\":3", PlayerPrefs.GetString("Level_1_2"));
 		Assert.Contains("\"isLock\":false", PlayerPrefs.GetString("Package_58"));
 		Assert.False(DataContainer<Data.Root>.Data.options.record.isRating);   // Later left rating open
+	}
+
+	[Fact]
+	public void APanAfterAPinchFollowsTheFingerFromThatMoment()
+	{
+		HostRunner host = InProcess("1920x1080 --dpi 420", 1);
+		Do(host, "click ChoosePlayScene OnClickStartPlay; wait 5");
+		Transform board = EngineHost.AllObjects().Select(o => o.GetComponent<PuzzleCtrl>()).First(c => c != null).transform;
+		Func<float> x = () => Scene.SceneCamera.WorldToScreenPoint(board.position).x;
+		// Two fingers pinch out to twice the size; one lifts, the other pans on.
+		Do(host, "touch 0 began 860 540 1 began 1060 540; touch 0 moved 760 540 1 moved 1160 540; touch 0 stationary 760 540 1 ended 1160 540; touch 0 moved 800 540");
+		float before = x();
+		Do(host, "touch 0 moved 840 540");
+		Assert.Equal(2f, board.localScale.x);
+		Assert.InRange(x() - before, 39.5f, 40.5f);
 	}
 
 	// The tab that juts out of one piece past their shared side (one unit along "toward") lies on the other's blank.

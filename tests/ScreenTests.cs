@@ -116,7 +116,8 @@ public class ScreenTests
 		// Offline first: the second level has no bundle.
 		string o = Run(ToPackages + "; PH#2; LW#2; screen; CP OnClickStartPlay; screen; escape; screen; escape; LW#1; screen; "
 			+ "scroll fieldHeightSlider 1; screen; scroll fieldHeightSlider 0.35; screen; CP OnClickRotate; screen; "
-			+ "CP OnClickStar1; screen; CP OnClickStar3; screen; CP OnClickStartPlay; wait 1; screen", data, "--server", server);
+			+ "CP OnClickStar1; screen; CP OnClickStar3; screen; CP OnClickStartPlay; wait 1; screen; wait 5; click RotateInfoPopup OnClickOK; "
+			+ "touch 0 began 1630 91; touch 0 moved 1000 500; touch 0 ended 1000 500; wait 1", data, "--server", server);
 		Assert.True(Has(Screen(o, 1), "ChoosePlayScene/wifi"));
 		Assert.Equal("popups: ErrorPopup", Popup(o, 2));
 		Assert.Contains("info text \"This puzzle must be downloaded once", o);
@@ -128,6 +129,12 @@ public class ScreenTests
 		Assert.Equal("16,*,o,o|400,*,*,o|25,*,o,o|25,R,*,o,o|16,*,o,o|64,R,*,*,*", string.Join("|", Enumerable.Range(4, 6).Select(shows)));
 		Assert.Equal("PlayScene", Scene(o, 10));
 		Assert.Contains("startStageEvent(autumn_1)", o);
+		// Resumed at launch offline with the picture gone from the disk: the error, no board, then the package list.
+		File.Delete(Path.Combine(data, "autumn_0_android.unity3d"));
+		o = Run("wait 6; screen; click ErrorPopup OnClickOK; wait 1; screen", data);
+		Assert.Equal("popups: ErrorPopup", Popup(o, 1));
+		Assert.False(Has(Screen(o, 1), "/container/"));
+		Assert.Equal("PackageScene", Scene(o, 2));
 	}
 
 	[Theory]

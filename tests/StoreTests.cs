@@ -151,6 +151,8 @@ public class StoreTests
 		Wallet.Instance = fromCloud;
 		fromCloud.LoadFromPlaytomic();
 		Assert.Equal(1, fromCloud.GetItemCount("pack_castles"));
+		Assert.Equal(30, fromCloud.balance);                // the saved coins come back, and the loaded wallet saves
+		Assert.True(fromCloud.Save());
 
 		string[] s = Screens(Run(ToPackages + "screen; click PackageScene OnClickStore; wait 1; screen", data));
 		Assert.Contains("packageName text \"Castles\"", s[0]);

@@ -63,7 +63,7 @@ namespace PriveLio
 			// The "restore" tag keeps it out of the earn and use logs.
 			_balance = 0;
 			// 이벤트 타지 않는 wallet.balance 수정은 더러운 작업을 해버렸다.
-			Wallet.GainGameMoney(_balance, "restore");
+			Wallet.GainGameMoney(newBalance, "restore");
 			
 			if ( newInventory != null ) {
 				// Saved inventory is a flat list of id and count pairs, so it must have an even
@@ -119,6 +119,7 @@ namespace PriveLio
 			
 			int newBalance = PlaytomicCloud.IntForKey("wallet_balance");
 			ArrayList newInventory = PlaytomicCloud.ObjectForKey("wallet_inventory") as ArrayList;
+			_loaded=true;
 			loadInternal(newBalance, newInventory);
 		}
 		
